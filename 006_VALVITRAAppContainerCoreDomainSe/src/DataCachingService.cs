@@ -106,7 +106,7 @@ namespace VALVITRA.AppContainer.Core.DomainServices
                     if (updatesCheckResult?.Any() == true)
                     {
                         await Log($"{currentMethod}: process finished successfully. {updatesCheckResult.Count} Items needs to be {(forceToUpdateAll ? "downloaded" : "updated")}");
-                        await Log($"{currentMethod}: downloading {(forceToUpdateAll ? "" : "updates")} - {updatesCheckResult.Count} item(s)", updatesCheckResult.Count.ToString(), DataCachingOperationTypes.TotalDownloads);
+                        await Log($"{currentMethod}: downloading {(forceToUpdateAll ? "" : "updates")} - {updatesCheckResult.Count} item(s)", updatesCheckResult.Count.ToString(), DataCachingOperationTypes.DownloadableItemsCount);
 
                         if (forceToUpdateAll)
                         {
@@ -168,7 +168,7 @@ namespace VALVITRA.AppContainer.Core.DomainServices
             {
                 var index = itemsToUpdate.IndexOf(itemToUpdate) + 1;
                 await Log($"{index} {currentMethod}: downloading file {itemToUpdate.AssetName}");
-                await Log($"{currentMethod}: {itemToUpdate.AssetName}", $"{(Convert.ToDouble(index) / Convert.ToDouble(itemsToUpdate.Count) * 100):0.0}", DataCachingOperationTypes.DownloadProgress);
+                await Log($"{currentMethod}: {itemToUpdate.AssetName}", $"{(Convert.ToDouble(index) / Convert.ToDouble(itemsToUpdate.Count) * 100):0.0}", DataCachingOperationTypes.DownloadAssets);
 
                 var fileBufferDestination = await GetLocalBufferDestinationFromAlias(itemToUpdate.AssetName);
                 if (string.IsNullOrWhiteSpace(fileBufferDestination))
@@ -499,7 +499,7 @@ namespace VALVITRA.AppContainer.Core.DomainServices
             return fullPath.StartsWith(fullFolder, StringComparison.OrdinalIgnoreCase);
         }
 
-        private async Task Log(string message, string displayMessage = null, DataCachingOperationTypes operationType = DataCachingOperationTypes.Default)
+        private async Task Log(string message, string displayMessage = null, DataCachingOperationTypes operationType = DataCachingOperationTypes.Generalinfo)
         {
             if (_forceToUpdateAll && string.IsNullOrWhiteSpace(_logger.LogFilePath))
             {

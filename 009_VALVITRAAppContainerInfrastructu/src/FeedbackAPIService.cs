@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using VALVITRA.AppContainer.Core.DomainModels.Entities.Feedback;
 using VALVITRA.AppContainer.Infrastructure.Common;
 using VALVITRA.AppContainer.Infrastructure.ExternalServices.FeedbackAPI.Helpers;
-using VALVITRA.AppContainer.Infrastructure.ExternalServices.FeedbackAPI.Models;
+using VALVITRA.AppContainer.Infrastructure.ExternalServices.RegistrationAPI.Models;
 
 namespace VALVITRA.AppContainer.Infrastructure.ExternalServices.FeedbackAPI
 {

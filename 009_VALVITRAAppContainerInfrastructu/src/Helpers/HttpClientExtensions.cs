@@ -1,7 +1,7 @@
 using System.Net.Http;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using VALVITRA.AppContainer.Infrastructure.ExternalServices.FeedbackAPI.Models;
+using VALVITRA.AppContainer.Infrastructure.ExternalServices.RegistrationAPI.Models;
 
 namespace VALVITRA.AppContainer.Infrastructure.ExternalServices.FeedbackAPI.Helpers
 {

@@ -5,7 +5,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using VALVITRA.AppContainer.Infrastructure.Common;
-using VALVITRA.AppContainer.Infrastructure.ExternalServices.FeedbackAPI.Models;
+using VALVITRA.AppContainer.Infrastructure.ExternalServices.RegistrationAPI.Models;
 
 namespace VALVITRA.AppContainer.Infrastructure.ExternalServices.FeedbackAPI.Helpers
 {

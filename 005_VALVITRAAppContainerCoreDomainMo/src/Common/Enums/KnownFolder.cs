@@ -13,6 +13,7 @@ namespace VALVITRA.AppContainer.Core.DomainModels.Common.Enums
         Downloads,
         Favorites,
         Links,
+        LocalApplicationData,
         Music,
         Pictures,
         SavedGames,
