@@ -29,7 +29,11 @@ namespace Alphaleonis.Win32.Filesystem
 	{
 		public static string GetDirectoryName(string path) => System.IO.Path.GetDirectoryName(path);
 		public static string GetExtension(string path) => System.IO.Path.GetExtension(path);
-		public static string GetFullPath(string path) => System.IO.Path.GetFullPath(path);
+		/// <summary>
+		/// Answers with backslash separators, as AlphaFS does on Windows, since its callers compare the
+		/// result with paths they build with backslashes.
+		/// </summary>
+		public static string GetFullPath(string path) => System.IO.Path.GetFullPath(path).Replace('/', '\\');
 	}
 
 	public class FileInfo
