@@ -8,12 +8,13 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Events;
 
 using Autodesk.Revit.DB;
+using Communication = SelveNia.Adapter.R2022.Communication;
 
 namespace VALVITRA.Revit2019
 {
     // ReSharper disable once UnusedMember.Global - Interface Impl
     // ReSharper disable once ClassNeverInstantiated.Global - Class Should Remain
-    public class App : SelveNia.Adapter.R2019.AppBase
+    public class App : SelveNia.Adapter.R2022.AppBase
     {
         #region Constant Strings
         /// <summary>
@@ -60,7 +61,7 @@ namespace VALVITRA.Revit2019
             // get building guid
             CurrentProjectGUID =
                 Communication.DispatchQueue.ProcessImmediately<VALVITRARevitWorker>(UIApplication,
-                    SelveNia.Services.Communications.RevitAction.GetProjectGuid);
+                    SelveNia.Services.Communications.RevitAction.GetSetProjectGUID);
             UpdateMaterials();
 
             // Removing before adding keeps exactly one DocumentChanged subscription, however many
@@ -116,21 +117,21 @@ namespace VALVITRA.Revit2019
         {
             CurrentMaterials = Communication.DispatchQueue.ProcessImmediately<VALVITRARevitWorker>(
                 new UIApplication(currentDocument.Application),
-                SelveNia.Services.Communications.RevitAction.GetMaterials);
+                SelveNia.Services.Communications.RevitAction.GetVALVITRAMaterials);
         }
 
         public void UpdateVALVITRAMaterials(string cs)
         {
             matList = Communication.DispatchQueue.ProcessMaterialsImmediately<VALVITRARevitWorker>(
                 new UIApplication(currentDocument.Application),
-                SelveNia.Services.Communications.RevitAction.GetMaterials, cs);
+                SelveNia.Services.Communications.RevitAction.GetVALVITRAMaterials, cs);
         }
 
         public void UpdateVALVITRAStringMaterials(string cs)
         {
             stringMatList = Communication.DispatchQueue.ProcessStringMaterialsImmediately<VALVITRARevitWorker>(
                 new UIApplication(currentDocument.Application),
-                SelveNia.Services.Communications.RevitAction.GetStringMaterials, cs);
+                SelveNia.Services.Communications.RevitAction.GetVALVITRAStringMaterials, cs);
         }
 
         /// <summary>

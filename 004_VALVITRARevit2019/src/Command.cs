@@ -10,7 +10,7 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection; // for selection filter
 
-using VALVITRA.Revit2019.Worker.ReadDB.Program;
+using static VALVITRA.Revit2019.Worker.ReadDB.Program;
 using static VALVITRA.Revit2019.Worker.ReadDB.Program.RevitElement;
 using static VALVITRA.Revit2019.Worker.ReadDB.Program.RevitElement.CompositeLayer.FunctionType;
 using VALVITRA.Revit2019.Worker;

@@ -26,6 +26,8 @@ namespace SelveNia.Services.Communications
         /// <summary>
         /// New actions may only be appended after this member.
         /// </summary>
-        NotifyRevitToGetStringMaterials
+        NotifyRevitToGetStringMaterials,
+        Insert,
+        Nothing
     }
 }

@@ -27,8 +27,8 @@ namespace VALVITRA.Revit2019.Worker.ReadDB
             RevitElement revitElement = new RevitElement();
 
             // Family Name: 
-            revitElement.RevitFamilyTypeName = bsonDoc["Revit_FamilyTypeName"].ToString();
-            revitElement.SystemName = bsonDoc["Model"].ToString();
+            revitElement.RevitFamilyTypeName = bsonDoc["Revit_FamilyTypeName"].AsString;
+            revitElement.SystemName = bsonDoc["Model"].AsString;
             revitElement.RevitElementType = RevitData.RevitElementType.Wall;
             Dictionary<string, string> bsonDict = new Dictionary<string, string>();
             List<RevitLayer> revitLayers = new List<RevitLayer>();
@@ -42,7 +42,7 @@ namespace VALVITRA.Revit2019.Worker.ReadDB
                 }
                 else
                 {
-                    bsonDict.Add(key, bsonDoc[key].ToString());
+                    bsonDict.Add(key, bsonDoc[key].IsString ? bsonDoc[key].AsString : bsonDoc[key].ToString());
                 }
             }
             List<RevitElementLayer> revitElementLayer = new List<RevitElementLayer>();
@@ -284,6 +284,23 @@ namespace VALVITRA.Revit2019.Worker.ReadDB
 
             public List<RevitElementLayer> LayerList { get; set; }
             public Dictionary<string, string> ParameterList { get; set; }
+
+            public class CompositeLayer
+            {
+                /// <summary>
+                /// The layer functions a layer's Function text names.
+                /// </summary>
+                public enum FunctionType
+                {
+                    Structure,
+                    Substrate,
+                    ThermalAirLayer,
+                    Finish1,
+                    Finish2,
+                    MembraneLayer,
+                    StructuralDeck
+                }
+            }
         }
 
         public class RevitElementLayer

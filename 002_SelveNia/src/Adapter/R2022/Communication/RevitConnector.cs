@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
 using VALVITRA.DataAccessLayer.DataTypes;
-using VALVITRA.DataAccessLayer.Revit2022;
 using VALVITRA.GlobalsForRevit;
 using SelveNia.Adapter.R2022.Helpers;
 using SelveNia.Services.Communications;
