@@ -52,6 +52,15 @@ namespace VALVITRA.Revit2019
 
         }
 
+        public override Result OnStartup(UIControlledApplication revitInstance)
+        {
+            var result = base.OnStartup(revitInstance);
+            var updater = new Updaters.MaterialWatcherUpdater(revitInstance.ActiveAddInId, UpdateMaterials);
+            UpdaterRegistry.RegisterUpdater(updater);
+            UpdaterRegistry.AddTrigger(updater.GetUpdaterId(), new ElementClassFilter(typeof(Material)), Element.GetChangeTypeAny());
+            return result;
+        }
+
         protected override void OnViewActivated(object sender, ViewActivatedEventArgs e)
         {
             // currentDocument is set only here, so UpdateMaterials and the other Update methods

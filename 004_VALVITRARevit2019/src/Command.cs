@@ -243,6 +243,8 @@ namespace VALVITRA.Revit2019
 
                 RevitWorkerElements.AddParametersWalls(doc, newWallType, revitElement);
 
+                doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+
                 t.Commit();
             }
 

@@ -89,7 +89,7 @@ namespace Autodesk.Revit.DB
 		/// </summary>
 		public IEnumerable<Parameter> Parameters =>
 			BuiltInValues.Keys.Select(p => new Parameter(this, p))
-				.Concat(Document.ParameterBindings.DefinitionsFor(this).Select(d => new Parameter(this, d)));
+				.Concat(Document.ParameterBindings.DefinitionsFor(this).Select(d => new Parameter(this, d))).ToList();
 
 		public Parameter get_Parameter(BuiltInParameter parameterId) => BuiltInValues.ContainsKey(parameterId) ? new Parameter(this, parameterId) : null;
 

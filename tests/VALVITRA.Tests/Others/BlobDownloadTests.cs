@@ -47,7 +47,7 @@ namespace VALVITRA.Tests.Others
 		{
 			var location = Path.Combine(Path.GetTempPath(), "azurite-" + Guid.NewGuid());
 			_processes.Add(Process.Start(new ProcessStartInfo(Path.Combine(root, "node_modules/.bin/azurite-blob"),
-				$"--blobHost 127.0.0.1 --blobPort {port} --location {location} --silent --skipApiVersionCheck") { UseShellExecute = false }));
+				$"--blobHost 127.0.0.1 --blobPort {port} --location {location} --silent --skipApiVersionCheck --disableTelemetry") { UseShellExecute = false }));
 			for (var i = 0; i < 100; i++)
 			{
 				try { new TcpClient("127.0.0.1", port).Close(); break; }

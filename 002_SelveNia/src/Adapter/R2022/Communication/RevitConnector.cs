@@ -57,7 +57,7 @@ namespace SelveNia.Adapter.R2022.Communication {
             // Hands back the shared list itself, not a copy.
             materials = AppBase.matList;
             // This clears DbDoc on the shared elements before they are returned.
-            materials.ForEach(x => { x.DbDoc = null; });
+            materials?.ForEach(x => { x.DbDoc = null; });
             // The shared field is emptied so the same list is handed out only once.
             AppBase.matList = null;
 
