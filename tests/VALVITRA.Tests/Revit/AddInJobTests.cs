@@ -192,6 +192,22 @@ namespace VALVITRA.Tests.Revit
 			Directory.Delete(root, true);
 		}
 
+		[Fact]
+		public void TheCompanionTakesThePidArgumentAndSaysWhenThePipeCantBeReached()
+		{
+			var companion = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", "VALVITRARevitAddinGUI.exe pid=4312 revitv=2022")
+			{
+				WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+				UseShellExecute = false,
+				RedirectStandardOutput = true,
+			});
+			var output = companion.StandardOutput.ReadToEnd();
+			companion.WaitForExit();
+
+			Assert.Contains("Revit process id: '4312'", output);
+			Assert.Contains("Can't reach the add-in: Channel type IDuplexSessionChannel is not supported.", output);
+		}
+
 		private static void Process(string file, string arguments) =>
 			System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(file, arguments) { UseShellExecute = false }).WaitForExit();
 	}
