@@ -2,7 +2,6 @@
 // Autodesk.Revit.Creation): its open documents, the active one, the shared parameter file and
 // DocumentChanged. A new project holds Revit's default basic wall and floor types and a view.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Events;
@@ -11,18 +10,13 @@ namespace Autodesk.Revit.ApplicationServices
 {
 	public class Application
 	{
-		private readonly List<Document> _documents = new List<Document>();
-
 		public Creation.Application Create { get; } = new Creation.Application();
 		public string SharedParametersFilename { get; set; } = "";
-		public string VersionNumber => "2022";
 
 		/// <summary>
 		/// Stand-in: the document of the active view.
 		/// </summary>
 		public Document ActiveDocument { get; internal set; }
-
-		public IEnumerable<Document> Documents => _documents;
 
 		public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
 
@@ -37,7 +31,7 @@ namespace Autodesk.Revit.ApplicationServices
 		/// </summary>
 		public Document NewProjectDocument(string templateFileName)
 		{
-			var document = new Document(this, Path.GetFileNameWithoutExtension(templateFileName ?? "Project1"));
+			var document = new Document(this);
 			using (var transaction = new Transaction(document, "New project"))
 			{
 				transaction.Start();
@@ -50,13 +44,11 @@ namespace Autodesk.Revit.ApplicationServices
 				transaction.Commit();
 			}
 
-			_documents.Add(document);
 			return document;
 		}
 
 		internal void Close(Document document)
 		{
-			_documents.Remove(document);
 			if (ActiveDocument == document) ActiveDocument = null;
 		}
 
@@ -72,7 +64,6 @@ namespace Autodesk.Revit.Creation
 
 		public CategorySet NewCategorySet() => new CategorySet();
 		public TypeBinding NewTypeBinding(CategorySet categorySet) => new TypeBinding(categorySet);
-		public InstanceBinding NewInstanceBinding(CategorySet categorySet) => new InstanceBinding(categorySet);
 	}
 }
 

@@ -13,19 +13,15 @@ namespace Autodesk.Revit.DB
 		public FilteredElementCollector(Document document) { _elements = document.Elements; }
 
 		public FilteredElementCollector OfClass(Type type) => WherePasses(new ElementClassFilter(type));
-		public FilteredElementCollector OfCategory(BuiltInCategory category) => WherePasses(new ElementCategoryFilter(category));
-		public FilteredElementCollector WhereElementIsElementType() => WherePasses(new ElementIsElementTypeFilter(false));
-		public FilteredElementCollector WhereElementIsNotElementType() => WherePasses(new ElementIsElementTypeFilter(true));
+		public FilteredElementCollector WhereElementIsElementType() => WherePasses(new ElementIsElementTypeFilter());
 
 		public FilteredElementCollector WherePasses(ElementFilter filter)
 		{
-			var elements = _elements;
-			_elements = elements.Where(filter.PassesFilter);
+			_elements = _elements.Where(filter.PassesFilter);
 			return this;
 		}
 
 		public IList<Element> ToElements() => _elements.ToList();
-		public ICollection<ElementId> ToElementIds() => _elements.Select(e => e.Id).ToList();
 		public Element FirstElement() => _elements.FirstOrDefault();
 		public IEnumerator<Element> GetEnumerator() => _elements.ToList().GetEnumerator();
 		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -56,11 +52,7 @@ namespace Autodesk.Revit.DB
 
 	public class ElementIsElementTypeFilter : ElementFilter
 	{
-		private readonly bool _inverted;
-
-		public ElementIsElementTypeFilter(bool inverted = false) { _inverted = inverted; }
-
-		public override bool PassesFilter(Element element) => element is ElementType != _inverted;
+		public override bool PassesFilter(Element element) => element is ElementType;
 	}
 
 	public class ElementParameterFilter : ElementFilter
@@ -102,11 +94,6 @@ namespace Autodesk.Revit.DB
 	public class FilterNumericEquals : FilterNumericRuleEvaluator
 	{
 		internal override bool Evaluate(int value, int ruleValue) => value == ruleValue;
-	}
-
-	public class FilterNumericGreater : FilterNumericRuleEvaluator
-	{
-		internal override bool Evaluate(int value, int ruleValue) => value > ruleValue;
 	}
 
 	public class FilterElementIdRule : FilterRule

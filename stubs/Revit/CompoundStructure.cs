@@ -35,8 +35,6 @@ namespace Autodesk.Revit.DB
 
 	public class CompoundStructureLayer
 	{
-		public CompoundStructureLayer() { }
-
 		public CompoundStructureLayer(double width, MaterialFunctionAssignment function, ElementId materialId)
 		{
 			Width = width;
@@ -64,16 +62,12 @@ namespace Autodesk.Revit.DB
 
 		public static CompoundStructure CreateSimpleCompoundStructure(IList<CompoundStructureLayer> layers) => new CompoundStructure(layers);
 
-		public int LayerCount => _layers.Count;
-
 		/// <summary>
 		/// Index of the layer whose material gives the structure's structural material; -1 for none.
 		/// </summary>
 		public int StructuralMaterialIndex { get; set; } = -1;
 
 		public IList<CompoundStructureLayer> GetLayers() => _layers.Select(l => l.Copy()).ToList();
-
-		public void SetLayers(IList<CompoundStructureLayer> layers) => _layers = layers.Select(l => l.Copy()).ToList();
 
 		public double GetWidth() => _layers.Sum(l => l.Width);
 

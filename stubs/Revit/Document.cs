@@ -38,18 +38,15 @@ namespace Autodesk.Revit.DB
 		internal readonly Dictionary<ElementId, Element> Deleted = new Dictionary<ElementId, Element>();
 		internal readonly HashSet<ElementId> Modified = new HashSet<ElementId>();
 
-		internal Document(Application application, string title)
+		internal Document(Application application)
 		{
 			Application = application;
-			Title = title;
 			ParameterBindings = new BindingMap(this);
 		}
 
 		public Application Application { get; }
-		public string Title { get; }
 		public Settings Settings { get; } = new Settings();
 		public BindingMap ParameterBindings { get; }
-		public bool IsModifiable => OpenTransaction != null;
 
 		public event EventHandler<DocumentClosingEventArgs> DocumentClosing;
 
@@ -159,13 +156,9 @@ namespace Autodesk.Revit.DB
 		public Transaction(Document document, string name)
 		{
 			_document = document;
-			Name = name;
 		}
 
-		public string Name { get; }
 		public TransactionStatus Status { get; private set; } = TransactionStatus.Uninitialized;
-
-		public TransactionStatus GetStatus() => Status;
 
 		public TransactionStatus Start()
 		{

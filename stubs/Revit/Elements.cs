@@ -100,8 +100,6 @@ namespace Autodesk.Revit.DB
 		public IList<Parameter> GetParameters(string name) => Parameters.Where(p => p.Definition.Name == name).ToList();
 
 		public static ChangeType GetChangeTypeAny() => ChangeType.Any;
-		public static ChangeType GetChangeTypeElementAddition() => ChangeType.Addition;
-		public static ChangeType GetChangeTypeElementDeletion() => ChangeType.Deletion;
 
 		internal virtual Element CopyTo(string name) => throw new InvalidOperationException("This element can't be duplicated.");
 	}
@@ -142,8 +140,6 @@ namespace Autodesk.Revit.DB
 		{
 			_structure = structure;
 		}
-
-		public double Width => _structure?.GetWidth() ?? 0;
 
 		public CompoundStructure GetCompoundStructure() => _structure?.Copy();
 
@@ -215,8 +211,6 @@ namespace Autodesk.Revit.DB
 	public class Wall : HostObject
 	{
 		private Wall(Document document, WallType type, double area) : base(document, BuiltInCategory.OST_Walls, type, area) { }
-
-		public WallType WallType => (WallType)Document.GetElement(GetTypeId());
 
 		/// <summary>
 		/// Stand-in: places a wall of the type with the area given (square feet).

@@ -59,7 +59,6 @@ namespace Autodesk.Revit.DB
 
 		public Definition Definition { get; }
 		public bool IsShared => _shared != null;
-		public ElementId Id => IsShared ? new ElementId(_shared.GUID.GetHashCode() & int.MaxValue) : new ElementId(_builtIn);
 		public Guid GUID => IsShared ? _shared.GUID : throw new InvalidOperationException("The parameter is not a shared parameter.");
 
 		/// <summary>
@@ -77,8 +76,6 @@ namespace Autodesk.Revit.DB
 			}
 		}
 
-		public bool HasValue => Value != null;
-
 		private object Value
 		{
 			get
@@ -92,7 +89,6 @@ namespace Autodesk.Revit.DB
 
 		public string AsString() => StorageType == StorageType.String ? (string)Value : null;
 		public double AsDouble() => Value is double d ? d : 0;
-		public int AsInteger() => Value is int i ? i : 0;
 		public ElementId AsElementId() => Value as ElementId ?? ElementId.InvalidElementId;
 
 		public bool Set(string value) => Store(StorageType.String, value);
@@ -144,11 +140,6 @@ namespace Autodesk.Revit.DB
 	public class TypeBinding : ElementBinding
 	{
 		public TypeBinding(CategorySet categories) : base(categories) { }
-	}
-
-	public class InstanceBinding : ElementBinding
-	{
-		public InstanceBinding(CategorySet categories) : base(categories) { }
 	}
 
 	/// <summary>

@@ -11,7 +11,6 @@ namespace Autodesk.Revit.DB
 		public AddInId(Guid val) { Guid = val; }
 
 		public Guid Guid { get; }
-		public Guid GetGUID() => Guid;
 	}
 
 	public class UpdaterId
@@ -21,7 +20,6 @@ namespace Autodesk.Revit.DB
 		public AddInId AddInId { get; }
 		public Guid Guid { get; }
 
-		public Guid GetGUID() => Guid;
 		public override bool Equals(object obj) => obj is UpdaterId other && other.Guid == Guid && other.AddInId.Guid == AddInId.Guid;
 		public override int GetHashCode() => Guid.GetHashCode();
 	}
@@ -45,7 +43,7 @@ namespace Autodesk.Revit.DB
 
 	public class ChangeType
 	{
-		internal static readonly ChangeType Any = new ChangeType(), Addition = new ChangeType(), Deletion = new ChangeType();
+		internal static readonly ChangeType Any = new ChangeType();
 
 		private ChangeType() { }
 	}
@@ -84,7 +82,6 @@ namespace Autodesk.Revit.DB
 		{
 			public UpdaterId Updater;
 			public ElementFilter Filter;
-			public ChangeType Change;
 		}
 
 		private static readonly List<IUpdater> _updaters = new List<IUpdater>();
@@ -115,7 +112,7 @@ namespace Autodesk.Revit.DB
 				throw new ArgumentException("The updater is not registered.", nameof(id));
 			}
 
-			_triggers.Add(new Trigger { Updater = id, Filter = filter, Change = change });
+			_triggers.Add(new Trigger { Updater = id, Filter = filter });
 		}
 
 		internal static void Run(Document document, ICollection<ElementId> added, ICollection<ElementId> deleted, ICollection<ElementId> modified)
@@ -123,13 +120,10 @@ namespace Autodesk.Revit.DB
 			foreach (var updater in _updaters.ToList())
 			{
 				var triggers = _triggers.Where(t => t.Updater.Equals(updater.GetUpdaterId())).ToList();
-				List<ElementId> Passing(IEnumerable<ElementId> ids, Func<ElementId, Element> find, ChangeType change) =>
-					ids.Where(id => triggers.Any(t => (t.Change == ChangeType.Any || t.Change == change) && find(id) is Element e && t.Filter.PassesFilter(e))).ToList();
+				List<ElementId> Passing(IEnumerable<ElementId> ids, Func<ElementId, Element> find) =>
+					ids.Where(id => triggers.Any(t => find(id) is Element e && t.Filter.PassesFilter(e))).ToList();
 
-				var data = new UpdaterData(document,
-					Passing(added, document.GetElement, ChangeType.Addition),
-					Passing(deleted, document.GetDeletedElement, ChangeType.Deletion),
-					Passing(modified, document.GetElement, ChangeType.Any));
+				var data = new UpdaterData(document, Passing(added, document.GetElement), Passing(deleted, document.GetDeletedElement), Passing(modified, document.GetElement));
 				if (data.GetAddedElementIds().Count + data.GetDeletedElementIds().Count + data.GetModifiedElementIds().Count > 0)
 				{
 					updater.Execute(data);
