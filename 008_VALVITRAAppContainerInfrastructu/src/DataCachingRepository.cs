@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Newtonsoft.Json;
 using VALVITRA.AppContainer.Core.DomainModels.Repositories;
 using VALVITRA.AppContainer.Core.SharedDomainModels.Entities;
 
@@ -43,8 +41,7 @@ namespace VALVITRA.AppContainer.Infrastructure.Common
 
         public Task<List<CachingInfo>> GetData()
         {
-            var path = _settingsRepository.CachingInfoPath;
-            return Task.FromResult(File.Exists(path) ? JsonConvert.DeserializeObject<List<CachingInfo>>(File.ReadAllText(path)) : null);
+            return Task.FromResult(JsonFile.Read<List<CachingInfo>>(_settingsRepository.CachingInfoPath));
         }
     }
 }

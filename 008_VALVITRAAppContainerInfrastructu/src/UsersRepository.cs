@@ -1,5 +1,4 @@
 using System.IO;
-using Newtonsoft.Json;
 using VALVITRA.AppContainer.Core.DomainModels.Repositories;
 using VALVITRA.AppContainer.Core.SharedDomainModels.Entities;
 
@@ -19,8 +18,7 @@ namespace VALVITRA.AppContainer.Infrastructure.Common
 
         public User GetUser()
         {
-            var path = _settingsRepository.UsersPath;
-            return File.Exists(path) ? JsonConvert.DeserializeObject<User>(File.ReadAllText(path)) : null;
+            return JsonFile.Read<User>(_settingsRepository.UsersPath);
         }
 
         public void SaveUser(User user)
