@@ -135,7 +135,7 @@ namespace VALVITRA.AppContainer.Core.DomainServices
 						if (!string.IsNullOrWhiteSpace(user.Email))
 						{
 							// Re-registering by email refreshes the profile from the server; it
-							// replaces user with a new object that keeps only the email.
+							// replaces user with a new object filled from the server's answer.
 							user = await Register(new Core.SharedDomainModels.Entities.User
 							{
 								Email = user.Email
@@ -199,8 +199,8 @@ namespace VALVITRA.AppContainer.Core.DomainServices
 					Role = user.Role
 				};
 				var response = await _registrationRepository.RegisterOrLogIn(request);
-				// A null response leaves the user unsaved, but OnLogIn is still raised and the
-				// unchanged user is returned.
+				// A null response means nothing was registered: it fails like any other error, so
+				// the user is not saved and OnLogIn is not raised.
 				if (response != null)
 				{
 					user.Id = response.Id;
@@ -224,6 +224,10 @@ namespace VALVITRA.AppContainer.Core.DomainServices
 					}
 
 					SaveCurrentUser(user);
+				}
+				else
+				{
+					throw new Exception("Registration returned no data");
 				}
 
 				OnLogIn?.Invoke();

@@ -238,14 +238,19 @@ namespace VALVITRA.AppContainer.Core.DomainServices
             // A new session starts only when the timer is stopped (first use, after a timeout, or
             // after EndSessionAndFlush) or when forceReset is passed. Every Track* call that
             // resets the timeout can therefore open a session and send "Session Start" first.
-            if (!_sessionTimer.Enabled || forceReset)
+            // Two tracked calls on different threads must not both open a session, so the check and
+            // the start happen under one lock.
+            lock (_sessionTimer)
             {
-                //set new session guid
-                _sessionGuid = Guid.NewGuid();
-                _sessionTimer.Start();
-                // This runs after Start, so the timer is already enabled. The nested
-                // TrackNonSessionEvent does not reset the timeout, so it cannot come back here.
-                TrackNonSessionEvent("Session Start");
+                if (!_sessionTimer.Enabled || forceReset)
+                {
+                    //set new session guid
+                    _sessionGuid = Guid.NewGuid();
+                    _sessionTimer.Start();
+                    // This runs after Start, so the timer is already enabled. The nested
+                    // TrackNonSessionEvent does not reset the timeout, so it cannot come back here.
+                    TrackNonSessionEvent("Session Start");
+                }
             }
             // Setting Interval to its own value restarts the countdown of a running
             // System.Timers.Timer, so each tracked call pushes the 30-minute session timeout back

@@ -275,7 +275,7 @@ namespace VALVITRA.AppContainer.Core.DomainServices
                 try
                 {
                     //return everything back as it was
-                    var backupFiles = Alphaleonis.Win32.Filesystem.Directory.GetFiles(backupBasePath, "*", SearchOption.AllDirectories);
+                    var backupFiles = Alphaleonis.Win32.Filesystem.Directory.Exists(backupBasePath) ? Alphaleonis.Win32.Filesystem.Directory.GetFiles(backupBasePath, "*", SearchOption.AllDirectories) : new string[0];
                     for (var i = 0; i < backupFiles.Length; i++)
                     {
                         var backupFilePath = backupFiles[i];
@@ -306,7 +306,7 @@ namespace VALVITRA.AppContainer.Core.DomainServices
                 catch (Exception exe)
                 {
                     _logger.LogError(exe);
-                    await Log($"{currentMethod}: error during rollback backed up files: " + ex.Message);
+                    await Log($"{currentMethod}: error during rollback backed up files: " + exe.Message);
                 }
             }
 
@@ -503,7 +503,7 @@ namespace VALVITRA.AppContainer.Core.DomainServices
         {
             if (_forceToUpdateAll && string.IsNullOrWhiteSpace(_logger.LogFilePath))
             {
-                _logger.LogFilePath = $@"C:\ProgramData\Autodesk\Revit\Addins\logs\valvitra_log_{DateTime.Now:MM.dd.yyyy HH:mm:ss}.txt";
+                _logger.LogFilePath = $@"C:\ProgramData\Autodesk\Revit\Addins\logs\valvitra_log_{DateTime.Now:MM.dd.yyyy HH.mm.ss}.txt";
             }
 
             await System.Threading.Tasks.Task.Run(() =>
@@ -607,8 +607,8 @@ namespace VALVITRA.AppContainer.Core.DomainServices
             var info = new DirectoryInfo(path);
             var sec = info.GetAccessControl();
             sec.AddAccessRule(new FileSystemAccessRule(
-                          new SecurityIdentifier(WellKnownSidType.WorldSid, null),
-                          FileSystemRights.FullControl,
+                          new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null),
+                          FileSystemRights.Modify,
                           InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
                           PropagationFlags.NoPropagateInherit | PropagationFlags.InheritOnly,
                           AccessControlType.Allow));

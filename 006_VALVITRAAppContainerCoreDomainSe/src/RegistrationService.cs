@@ -73,12 +73,13 @@ namespace VALVITRA.AppContainer.Core.DomainServices
 		public async Task<string> DownloadAndSaveUpdateMSI(string url, IProgress<double?> progress, CancellationToken cancelToken)
 		{
 			string downloadFilePath = null;
+			string downloadFilePathWhileInProgress = null;
 
 			try
 			{
 				// The download goes to a path ending in ".__tmp", so a partial file never sits
 				// under the final installer name.
-				string downloadFilePathWhileInProgress = GenerateDownloadFilePath(url) + ".__tmp";
+				downloadFilePathWhileInProgress = GenerateDownloadFilePath(url) + ".__tmp";
 
 				_logger.LogDebug($"Generated download file path: {downloadFilePathWhileInProgress}. Now attempting to download.");
 
@@ -89,7 +90,9 @@ namespace VALVITRA.AppContainer.Core.DomainServices
 				//don't let this be accessible until the download completes in case we get interrupted previously
 				downloadFilePath = downloadFilePathWhileInProgress.Replace(".__tmp", String.Empty) ?? "";
 				// Renaming only after the download finishes means the final path exists only for a
-				// complete file; File.Move throws if that name already exists.
+				// complete file; an installer left by an earlier download of the same update is
+				// replaced, since File.Move throws if that name already exists.
+				File.Delete(downloadFilePath);
 				File.Move(downloadFilePathWhileInProgress, downloadFilePath);
 
 				return downloadFilePath;
@@ -98,12 +101,10 @@ namespace VALVITRA.AppContainer.Core.DomainServices
 			{
 				// ... Delete the file if the Task faulted or was canceled.
 				// Note, we could also delete the file when we successfully got it, if we wanted to extract to a temp directory
-				if (!String.IsNullOrWhiteSpace(downloadFilePath))
+				if (!String.IsNullOrWhiteSpace(downloadFilePathWhileInProgress))
 				{
-					// downloadFilePath is set just before the move, so this deletes the final file
-					// only when the move or a later step failed; a leftover ".__tmp" file is not
-					// removed here.
-					File.Delete(downloadFilePath);
+					// Only the partial ".__tmp" file is removed, never an installer under the final name.
+					File.Delete(downloadFilePathWhileInProgress);
 				}
 
 				throw;

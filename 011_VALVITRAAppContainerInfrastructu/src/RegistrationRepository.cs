@@ -238,8 +238,8 @@ namespace VALVITRA.AppContainer.Infrastructure.ExternalServices.RegistrationAPI
         }
 
         /// <summary>
-        /// Success is not checked here; any non-blank Error fails the call, and otherwise Data is
-        /// returned even if it is null.
+        /// Any non-blank Error fails the call, and so does Success false without one; otherwise
+        /// Data is returned even if it is null.
         /// </summary>
         private T CheckAndGetResponse<T>(ApiResponse<T> response)
         {
@@ -253,7 +253,7 @@ namespace VALVITRA.AppContainer.Infrastructure.ExternalServices.RegistrationAPI
                 throw new Exception(response.Error);
             }
 
-            return response.Data;
+            return response.GetDataOrThrow();
         }
     }
 }

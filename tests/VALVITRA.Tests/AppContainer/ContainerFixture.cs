@@ -37,12 +37,8 @@ namespace VALVITRA.Tests.AppContainer
 
 		public ContainerFixture()
 		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
 			Directory.CreateDirectory(AssetsFolder);
-			Server = new ApiServer.ApiServer(port, AssetsFolder);
+			Server = new ApiServer.ApiServer(FreePort(), AssetsFolder);
 			Server.Start();
 			Environment.SetEnvironmentVariable("APPLICATIONINSIGHTS_CONNECTION_STRING", $"InstrumentationKey=11111111-2222-3333-4444-555555555555;IngestionEndpoint={Server.BaseUrl}/");
 
@@ -57,6 +53,15 @@ namespace VALVITRA.Tests.AppContainer
 			Registration = new RegistrationService(Analytics, RegistrationRepository, logging, Folders);
 			Caching = new DataCachingService(Analytics, LoggingRepository, RegistrationRepository, new DataCachingRepository(SettingsRepository), SettingsRepository);
 			Common = new CommonService(AnalyticsRepository, LoggingRepository, RegistrationRepository);
+		}
+
+		public static int FreePort()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
 		}
 
 		/// <summary>

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using VALVITRA.AppContainer.Core.DomainModels.Common.Enums;
@@ -32,6 +34,29 @@ namespace VALVITRA.Tests.AppContainer
 			public void Report(T value) => _report(value);
 		}
 
+		/// <summary>
+		/// A local server that answers every request with the one envelope it is given.
+		/// </summary>
+		private static HttpListener AnsweringWith(string envelope, out string url)
+		{
+			url = $"http://127.0.0.1:{ContainerFixture.FreePort()}";
+			var listener = new HttpListener();
+			listener.Prefixes.Add(url + "/");
+			listener.Start();
+			Task.Run(async () =>
+			{
+				while (listener.IsListening)
+				{
+					var context = await listener.GetContextAsync();
+					var body = Encoding.UTF8.GetBytes(envelope);
+					context.Response.ContentType = "application/json";
+					context.Response.OutputStream.Write(body, 0, body.Length);
+					context.Response.Close();
+				}
+			});
+			return listener;
+		}
+
 		[Fact]
 		public async Task RegisterThenLogInKeepsTheIdSnoozeAndSkippedVersionsInTheUserFile()
 		{
@@ -51,6 +76,19 @@ namespace VALVITRA.Tests.AppContainer
 			Assert.Equal(snooze, _container.Account.GetUpdateSnoozeEndTime());
 			Assert.True(_container.Account.IsVersionAbandoned("2.1.0"));
 			Assert.Equal("sam.ortiz@example.com", (await _container.Account.GetOrFetchSalesRep()).Email);
+
+			var logIns = 0;
+			_container.Account.OnLogIn += () => logIns++;
+			using (AnsweringWith("{\"Success\":true,\"Data\":null}", out var emptyServer))
+			{
+				_container.Apply(emptyServer);
+				await Assert.ThrowsAsync<Exception>(() => _container.Account.Register(new User { Email = "ana@example.com" }));
+				Assert.Equal(0, logIns);
+				Assert.Equal("sam.ortiz@example.com", (await _container.Account.GetOrFetchSalesRep()).Email);
+			}
+			_container.Apply();
+			Assert.Contains("\"Unknown Firm\"", File.ReadAllText(_container.SettingsRepository.UsersPath));
+			Assert.Equal(user.Id, _container.Account.GetCurrentUser().Id);
 		}
 
 		[Fact]
@@ -74,6 +112,10 @@ namespace VALVITRA.Tests.AppContainer
 			Assert.NotEmpty(onlyTemporary);
 			Assert.All(onlyTemporary, Assert.True);
 			Assert.StartsWith("Stand-in installer", File.ReadAllText(saved));
+
+			Assert.Equal(final, await _container.Registration.DownloadAndSaveUpdateMSI(update.LatestInstallerUrl, null, CancellationToken.None));
+			Assert.StartsWith("Stand-in installer", File.ReadAllText(saved));
+			Assert.False(File.Exists(final + ".__tmp"));
 			File.Delete(saved);
 		}
 
@@ -109,6 +151,15 @@ namespace VALVITRA.Tests.AppContainer
 			Assert.False(await _container.Caching.ApplyUpdates());
 			Assert.Equal("v1", File.ReadAllText(_container.CachePath + "/floor.txt"));
 			Assert.False(File.Exists(_container.CachePath + "/new.txt"));
+
+			File.Delete(_container.CachePath + "/buffer/floor.txt");
+			Assert.False(await _container.Caching.ApplyUpdates());
+			Assert.False(File.Exists(_container.CachePath + "/new.txt"));
+
+			Assert.True(await _container.Caching.CheckForUpdatesAsync("2022", forceToUpdateAll: true));
+			var forcedLog = _container.LoggingRepository.LogFilePath;
+			_container.LoggingRepository.LogFilePath = null;
+			Assert.DoesNotContain(":", forcedLog.Substring(forcedLog.LastIndexOf('\\')));
 
 			var info = new CachingInfo { Id = Guid.NewGuid(), Version = "2022", LastCheckedAt = DateTime.Now };
 			await _container.Caching.AddCachingInfo(info);
@@ -202,6 +253,12 @@ namespace VALVITRA.Tests.AppContainer
 			_container.Apply(_container.Server.BaseUrl + "/elsewhere");
 			error = await Assert.ThrowsAsync<Exception>(() => _container.Registration.GetFirms());
 			Assert.Equal("Could not communicate with Ceiling Technix™ API.", error.Message);
+			using (AnsweringWith("{\"Success\":false}", out var failing))
+			{
+				_container.Apply(failing);
+				error = await Assert.ThrowsAsync<Exception>(() => _container.Registration.GetFirms());
+				Assert.Equal("Error communicating with API", error.Message);
+			}
 			_container.Apply();
 
 			var target = Path.Combine(Path.GetTempPath(), "cancelled-" + Guid.NewGuid() + ".msi");

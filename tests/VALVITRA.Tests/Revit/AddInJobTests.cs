@@ -186,9 +186,11 @@ namespace VALVITRA.Tests.Revit
 			Assert.Equal(new[] { companionFolder, $"pid={AppBase.RevitProcessId}", "revitv=2022" }, started.Skip(1));
 
 			project.Document.Close();
+			// The process may be reaped between any two reads of its stat file, so a failed read counts as ended.
 			var stat = $"/proc/{started[0]}/stat";
-			for (var i = 0; i < 50 && File.Exists(stat) && !File.ReadAllText(stat).Contains(") Z "); i++) Thread.Sleep(100);
-			Assert.True(!File.Exists(stat) || File.ReadAllText(stat).Contains(") Z "));
+			Func<bool> ended = () => { try { return File.ReadAllText(stat).Contains(") Z "); } catch (IOException) { return true; } };
+			for (var i = 0; i < 50 && !ended(); i++) Thread.Sleep(100);
+			Assert.True(ended());
 			Directory.Delete(root, true);
 		}
 
