@@ -144,7 +144,7 @@ namespace VALVITRA.Revit2019
         }
 
         /// <summary>
-        /// Refreshes the cached materials when a changed element is a Material.
+        /// Refreshes the cached materials when a changed element is a Material or was deleted.
         /// </summary>
         private void OnDocumentChanged(object sender, Autodesk.Revit.DB.Events.DocumentChangedEventArgs e)
         {
@@ -153,8 +153,10 @@ namespace VALVITRA.Revit2019
                 .Union(e.GetModifiedElementIds());
             foreach (var elementId in modifiedElements)
             {
-                var material = currentDocument.GetElement(elementId) as Material;
-                if (material == null) continue;
+                // Ids are looked up in the document that changed. A deleted element can no longer
+                // be looked up, so a deletion refreshes the materials too.
+                var material = e.GetDocument().GetElement(elementId) as Material;
+                if (material == null && !e.GetDeletedElementIds().Contains(elementId)) continue;
 
                 UpdateMaterials();
 

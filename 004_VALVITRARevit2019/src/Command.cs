@@ -193,9 +193,9 @@ namespace VALVITRA.Revit2019
 
                     d.Start();
 
-                    // If SetCompoundStructure throws, the error is only written to the console.
-                    // The floor type is still returned and the shared parameter path is still
-                    // restored.
+                    // If SetCompoundStructure throws, the error is written to the console and, as on
+                    // the wall path, the half-built type is deleted and null is returned. The
+                    // shared parameter path is still restored.
                     try
                     {
                         newFloorType.SetCompoundStructure(cs);
@@ -203,6 +203,8 @@ namespace VALVITRA.Revit2019
                     catch (Exception e)
                     {
                         System.Console.WriteLine(e);
+                        doc.Delete(newFloorType.Id);
+                        newFloorType = null;
                     }
 
                     //Revert Monkeyed Shared Parameter Parameter File Path

@@ -208,7 +208,7 @@ namespace VALVITRA.Revit2019
             UIApplication uiapp = RevitUIApp;
             UIDocument uidoc = uiapp.ActiveUIDocument;
             Autodesk.Revit.ApplicationServices.Application app = uiapp.Application;
-            Document doc = uidoc.Document;
+            Document doc = uidoc?.Document;
             return null;
         }
 

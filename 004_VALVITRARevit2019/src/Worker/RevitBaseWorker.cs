@@ -111,7 +111,8 @@ namespace VALVITRA.Revit2019.Worker
 
         protected static void InTransaction (Document document, string name, Action<Document> action)
         {
-            var transaction = new Transaction(document, name);
+            // Disposing the transaction rolls it back when the action throws before Commit.
+            using var transaction = new Transaction(document, name);
 
             transaction.Start();
 
@@ -130,7 +131,11 @@ namespace VALVITRA.Revit2019.Worker
         {
             var tcs = new TaskCompletionSource<object>();
 
-            new System.Threading.Timer(s => tcs.SetResult(null)).Change(milliseconds, -1);
+            // The timer is captured by its own callback, which keeps it referenced until it fires
+            // once and disposes itself.
+            System.Threading.Timer timer = null;
+            timer = new System.Threading.Timer(s => { tcs.SetResult(null); timer.Dispose(); });
+            timer.Change(milliseconds, -1);
 
             return tcs.Task;
         }

@@ -9,8 +9,9 @@ namespace VALVITRA.Revit2019.Worker
     {
         public static void InTransaction(Document document, string name, Action<Document> action)
         {
-            Transaction transaction = new Transaction(document, name);
-            // Commit runs only if the action returns without throwing.
+            using Transaction transaction = new Transaction(document, name);
+            // Commit runs only if the action returns without throwing; otherwise disposing the
+            // transaction rolls it back.
             transaction.Start();
             action(document);
             transaction.Commit();
@@ -42,8 +43,12 @@ namespace VALVITRA.Revit2019.Worker
         private static Task Delay(int milliseconds)
         {
             var tcs = new TaskCompletionSource<object>();
-            // A period of -1 makes the timer fire once, so SetResult is called a single time.
-            new Timer(_ => tcs.SetResult(null)).Change(milliseconds, -1);
+            Timer timer = null;
+            // The timer is captured by its own callback, which keeps it referenced until it fires
+            // once and disposes itself. A period of -1 makes the timer fire once, so SetResult is
+            // called a single time.
+            timer = new Timer(_ => { tcs.SetResult(null); timer.Dispose(); });
+            timer.Change(milliseconds, -1);
             return tcs.Task;
         }
     }

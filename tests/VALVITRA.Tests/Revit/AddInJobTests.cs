@@ -61,6 +61,9 @@ namespace VALVITRA.Tests.Revit
 			project.Send(RevitAction.Insert, Record("VALVITRA Broken", true, Layer("-1\"", "Structure [1]", "VALVITRA Steel Stud", "Core")));
 			Assert.Null(project.Type<WallType>("VALVITRA Broken"));
 
+			project.Send(RevitAction.Insert, Record("VALVITRA Broken Floor", false, Layer("-1\"", "Structure [1]", "VALVITRA Concrete Topping", "Core")));
+			Assert.Null(project.Type<FloorType>("VALVITRA Broken Floor"));
+
 			project.Send(RevitAction.Save, Record("VALVITRA Floor 10", false, FloorLayers));
 			var floorType = project.Type<FloorType>("VALVITRA Floor 10");
 			Assert.Equal((1.5 + 0.625) / 12, floorType.GetCompoundStructure().GetWidth(), 6);
@@ -137,6 +140,7 @@ namespace VALVITRA.Tests.Revit
 			Assert.Equal("12345", connector.GetCommand(RevitAction.GetSetProjectGUID));
 			Assert.Equal(AppBase.CurrentMaterials, connector.GetCommand(RevitAction.GetVALVITRAMaterials));
 			Assert.Null(connector.GetCommand(RevitAction.Save));
+			Assert.Null(new VALVITRARevitWorker().DoGet(new UIApplication(new Autodesk.Revit.ApplicationServices.Application()), RevitAction.GetVALVITRAMaterials));
 		}
 
 		[Fact]
@@ -153,6 +157,20 @@ namespace VALVITRA.Tests.Revit
 				Assert.Equal(1, runs);
 				project.Place(d => project.Type<WallType>("Generic - 8\"").Duplicate("Copy"));
 				Assert.Equal(1, runs);
+
+				AppBase.CurrentMaterials = "cached";
+				project.Place(d => { d.Delete(project.Type<Material>("VALVITRA New Material").Id); return null; });
+				Assert.Null(AppBase.CurrentMaterials);
+
+				var other = project.Application.NewProjectDocument("Project2");
+				AppBase.CurrentMaterials = "cached";
+				using (var transaction = new Transaction(other, "Material"))
+				{
+					transaction.Start();
+					Material.Create(other, "VALVITRA Other Material");
+					transaction.Commit();
+				}
+				Assert.Null(AppBase.CurrentMaterials);
 			}
 			finally
 			{

@@ -46,16 +46,24 @@ namespace VALVITRA.Tests.Revit
 			File.Delete(source);
 		}
 
+		private class BaseWorker : RevitBaseWorker
+		{
+			public static void Run(Document document, string name, Action<Document> action) => InTransaction(document, name, action);
+		}
+
 		[Fact]
 		public void TransactionHelperRollsBackWhenTheActionThrowsAndMaterialsAreFetchedByName()
 		{
 			var project = new RevitProject();
-			Assert.Throws<InvalidOperationException>(() => TransactionHelper.InTransaction(project.Document, "Fails", d =>
+			foreach (Action<Document, string, Action<Document>> inTransaction in new Action<Document, string, Action<Document>>[] { TransactionHelper.InTransaction, AdapterWorkManager.InTransaction, RevitWorkManager.InTransaction, BaseWorker.Run })
 			{
-				Material.Create(d, "VALVITRA Temporary");
-				throw new InvalidOperationException();
-			}));
-			Assert.Null(project.Document.FetchMaterial(m => m.Name == "VALVITRA Temporary"));
+				Assert.Throws<InvalidOperationException>(() => inTransaction(project.Document, "Fails", d =>
+				{
+					Material.Create(d, "VALVITRA Temporary");
+					throw new InvalidOperationException();
+				}));
+				Assert.Null(project.Document.FetchMaterial(m => m.Name == "VALVITRA Temporary"));
+			}
 
 			AdapterWorkManager.InTransaction(project.Document, "Adds", d => Material.Create(d, "VALVITRA Kept"));
 			Assert.Equal(new[] { "Concrete, Cast-in-Place gray", "VALVITRA Kept" }, project.Document.FetchMaterials().Select(m => m.Name).ToArray());

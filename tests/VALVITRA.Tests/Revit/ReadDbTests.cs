@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using LiteDB;
 using Newtonsoft.Json;
@@ -34,6 +35,17 @@ namespace VALVITRA.Tests.Revit
 			Assert.Equal(Program.RevitData.RevitElementType.Floor, Program.ConvertDbObjectToRevitElement(record).RevitElementType);
 			record["IsWall"] = "yes";
 			Assert.Throws<System.FormatException>(() => Program.ConvertDbObjectToRevitElement(record));
+
+			var culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Assert.Equal(0.5, Program.ConvertDbObjectToRevitElement(Record("Decimal", true, Layer("0.5\"", "Structure [1]", "VALVITRA Steel Stud", "Core"))).LayerList[0].Thickness);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]

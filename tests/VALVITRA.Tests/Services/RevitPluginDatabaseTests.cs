@@ -1,4 +1,6 @@
 using System.Data;
+using System.Data.SqlClient;
+using SelveNia.Services.Data.Database;
 using SelveNia.Services.Data.Database.Implementation;
 using Xunit;
 
@@ -17,6 +19,10 @@ namespace VALVITRA.Tests.Services
 
 			database.Dispose();
 			Assert.Equal(ConnectionState.Closed, connection.State);
+
+			var shared = new SqlConnection("Data Source=catalog");
+			new Repository<string, RevitPluginDataContext>(new RevitPluginDataContext(shared, true)).Dispose();
+			Assert.Equal("Data Source=catalog", shared.ConnectionString);
 		}
 	}
 }

@@ -197,6 +197,8 @@ namespace SelveNia.Adapter.R2022
                 var imageSource = new BitmapImage();
                 imageSource.BeginInit();
                 imageSource.StreamSource = stream;
+                // The image is decoded at EndInit, before the stream is disposed.
+                imageSource.CacheOption = BitmapCacheOption.OnLoad;
                 imageSource.EndInit();
                 useAction(imageSource);
             }

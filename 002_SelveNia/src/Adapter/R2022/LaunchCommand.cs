@@ -40,10 +40,10 @@ namespace SelveNia.Adapter.R2022
                 
                 // Tied to the document that was active at launch. The handler reads the static
                 // field when it runs, so it closes whichever process is tracked at that moment.
-                document.DocumentClosing += delegate (object sender, DocumentClosingEventArgs eventArgs)
-                {
-                    CloseApp(_pluginProcess);  
-                };
+                // Removing before adding keeps one subscription per document, however many times
+                // the command runs.
+                document.DocumentClosing -= OnDocumentClosing;
+                document.DocumentClosing += OnDocumentClosing;
             }
             catch (Exception e)
             {
@@ -68,11 +68,16 @@ namespace SelveNia.Adapter.R2022
             }
         }
         
+        private static void OnDocumentClosing(object sender, DocumentClosingEventArgs eventArgs)
+        {
+            CloseApp(_pluginProcess);
+        }
+
         /// <summary>
         /// CloseMainWindow only posts a close request, and Kill follows at once. The exception Kill
         /// raises for an already exited process is swallowed.
         /// </summary>
-        private void CloseApp(Process processToClose)
+        private static void CloseApp(Process processToClose)
         {
             try
             {

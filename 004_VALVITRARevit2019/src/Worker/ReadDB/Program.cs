@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 
 using LiteDB;
 using Newtonsoft.Json;
@@ -218,7 +219,8 @@ namespace VALVITRA.Revit2019.Worker.ReadDB
         private static Double fractionToDoubleConverter(String fraction)
         {
             double ret;
-            if (double.TryParse(fraction, out ret))
+            // Thicknesses are written with a decimal point, whatever the system's culture.
+            if (double.TryParse(fraction, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out ret))
                 return ret;
 
             // Get rid of extraneous whitespace: basically we want to

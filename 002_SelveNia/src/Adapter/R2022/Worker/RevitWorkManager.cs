@@ -76,11 +76,12 @@ namespace SelveNia.Adapter.R2022.Worker
         public static RevitAction RevitAction => _revitAction;
 
         /// <summary>
-        /// If action throws, Commit is not reached and the exception propagates to the caller.
+        /// If action throws, Commit is not reached, the transaction is rolled back when it is
+        /// disposed and the exception propagates to the caller.
         /// </summary>
         public static void InTransaction(Document document, string name, Action<Document> action)
         {
-            var t = new Transaction(document, name);
+            using var t = new Transaction(document, name);
             t.Start();
             action(document);
             t.Commit();

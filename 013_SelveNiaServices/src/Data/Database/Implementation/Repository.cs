@@ -50,7 +50,7 @@ namespace SelveNia.Services.Data.Database.Implementation
         /// <see cref="System.IDisposable.Dispose"/>
         public void Dispose()
         {
-            if (ShareContext && (Context != null))
+            if (!ShareContext && (Context != null))
                 Context.Dispose();
         }
 
@@ -86,10 +86,10 @@ namespace SelveNia.Services.Data.Database.Implementation
             int skipCount = index * size;
             // A null filter means the whole set is paged.
             IQueryable<TObject> _resetSet = filter != null ? DbSet.Where(filter).AsQueryable() : DbSet.AsQueryable();
+            // Counts every matching row before paging, so callers can work out the page count.
+            total = _resetSet.Count();
             // Skip is only added when there is something to skip; the first page uses Take alone.
             _resetSet = skipCount == 0 ? _resetSet.Take(size) : _resetSet.Skip(skipCount).Take(size);
-            // Counts the already paged query, so total is at most size.
-            total = _resetSet.Count();
             return _resetSet.AsQueryable();
         }
 
