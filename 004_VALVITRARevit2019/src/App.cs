@@ -149,14 +149,15 @@ namespace VALVITRA.Revit2019
         private void OnDocumentChanged(object sender, Autodesk.Revit.DB.Events.DocumentChangedEventArgs e)
         {
             // Added, deleted and modified ids are merged so one loop covers every kind of change.
-            var modifiedElements = e.GetAddedElementIds().Union(e.GetDeletedElementIds())
+            var deletedElements = e.GetDeletedElementIds();
+            var modifiedElements = e.GetAddedElementIds().Union(deletedElements)
                 .Union(e.GetModifiedElementIds());
             foreach (var elementId in modifiedElements)
             {
                 // Ids are looked up in the document that changed. A deleted element can no longer
                 // be looked up, so a deletion refreshes the materials too.
                 var material = e.GetDocument().GetElement(elementId) as Material;
-                if (material == null && !e.GetDeletedElementIds().Contains(elementId)) continue;
+                if (material == null && !deletedElements.Contains(elementId)) continue;
 
                 UpdateMaterials();
 
