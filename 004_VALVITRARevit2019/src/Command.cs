@@ -80,21 +80,19 @@ namespace VALVITRA.Revit2019
             Autodesk.Revit.DB.FloorType newFloorType)
         {
             //Show Add Floor Window
-            ElementType elementType = newFloorType;
-            if (elementType != null)
+            if (newFloorType != null)
             {
                 // The placement is only posted; Revit starts it after control returns, so nothing
                 // is placed when this method returns.
-                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(elementType);
+                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(newFloorType);
             }
         }
 
         public static void DrawWallInProject(UIApplication uiapp, UIDocument uidoc, Document doc, Autodesk.Revit.DB.WallType wt)
         {
-            ElementType elementType = wt;
-            if (elementType != null)
+            if (wt != null)
             {
-                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(elementType);
+                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(wt);
             }
         }
 
@@ -109,11 +107,8 @@ namespace VALVITRA.Revit2019
             variables.app = variables.uiapp.Application;
             variables.doc = variables.uidoc.Document;
 
-            List<int> existingMaterialId = new List<int>();
-            Autodesk.Revit.DB.WallType newWallType = null;
-
             //check for existing wall matching the family type name
-            newWallType = RevitWorkerElements.GetWallByName(doc, revitElement.RevitFamilyTypeName);
+            WallType newWallType = RevitWorkerElements.GetWallByName(doc, revitElement.RevitFamilyTypeName);
 
             //if wall found return wall
             if (newWallType != null)
@@ -269,11 +264,6 @@ namespace VALVITRA.Revit2019
                     // never reaches the type.
                     if (!cs.IsValid(doc, out compoundStructureErrors, out extensionForHorizontalLayers))
                     {
-                        foreach (var error in compoundStructureErrors)
-                        {
-
-                        }
-
                         // Delete wall Type, so that we don't get a new invalid one in the project panel#
                         doc.Delete(newWallType.Id);
 
@@ -314,32 +304,31 @@ namespace VALVITRA.Revit2019
         /// </summary>
         public static List<ValvitraElePart> GetAllValvitraEleMaterialsToList(List<ValvitraEle> valvitraEleWallList)
         {
-            List<ValvitraElePart> readOnlyMatList = new List<ValvitraElePart>();
+            List<ValvitraElePart> materialList = new List<ValvitraElePart>();
           
 
-            var tValvitraEle = valvitraEleWallList.SelectMany(x => x.ListEleParts).GroupBy(x => x.LayerMaterialName);
-            foreach (var tE in tValvitraEle)
+            var partsByMaterial = valvitraEleWallList.SelectMany(x => x.ListEleParts).GroupBy(x => x.LayerMaterialName);
+            foreach (var materialParts in partsByMaterial)
             {
-                readOnlyMatList.Add(new ValvitraElePart
+                materialList.Add(new ValvitraElePart
                 {
-                    LayerMaterialName = tE.Key,
-                    AreaFoot = tE.Sum(x => x.AreaFoot)
+                    LayerMaterialName = materialParts.Key,
+                    AreaFoot = materialParts.Sum(x => x.AreaFoot)
                 });
             }
 
-            return readOnlyMatList;
+            return materialList;
         }
         
         /// <summary>
         /// Returns the parameter value of each type that has at least one placed instance and a
         /// matching database document. Two types with the same value add it twice.
         /// </summary>
-        public static List<string> GetAllItemsInUseToStringList(Document doc, string revitParameterRef, string dbRef, DocumentCollection docColl, bool getFloors)
+        public static List<string> GetAllItemsInUseToStringList(Document doc, string revitParameterRef, string dbRef, DocumentCollection docColl, bool getWalls)
         {
             List<string> items = new List<string>();
-            ElementCategoryFilter categoryFilter = new ElementCategoryFilter(BuiltInCategory.OST_Walls);
-            // getFloors true selects wall types and false selects floor types.
-            if (getFloors)
+            ElementCategoryFilter categoryFilter;
+            if (getWalls)
             {
                 categoryFilter = new ElementCategoryFilter(BuiltInCategory.OST_Walls);// wall
             }
@@ -390,11 +379,11 @@ namespace VALVITRA.Revit2019
         /// added.
         /// </summary>
         public static List<ValvitraEle> GetAllItemsToValvitraEleList(Document doc, string revitParameterRef, string dbRef,
-            DocumentCollection docColl, bool getFloors)
+            DocumentCollection docColl, bool getWalls)
         {
             List<ValvitraEle> valvitraEleWallList = new List<ValvitraEle>();
-            ElementCategoryFilter categoryFilter = new ElementCategoryFilter(BuiltInCategory.OST_Walls);
-            if (getFloors)
+            ElementCategoryFilter categoryFilter;
+            if (getWalls)
             {
                 categoryFilter = new ElementCategoryFilter(BuiltInCategory.OST_Walls); // wall
             }
@@ -436,40 +425,39 @@ namespace VALVITRA.Revit2019
 
 
                     //Working Area Calc
-                    double ParamSum = 0;
+                    double areaSum = 0;
 
                     foreach (var item in elementsFound)
                     {
                         // HOST_AREA_COMPUTED is in Revit's internal square feet, and instances
                         // without it add 0. Example: instances of 120, 80 and no area give 200.
-                        var wallParamSum = item.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED)?.AsDouble();
-                        ParamSum += wallParamSum ?? 0;
+                        var instanceArea = item.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED)?.AsDouble();
+                        areaSum += instanceArea ?? 0;
                     }
 
-                    // IsWall takes getFloors directly, so it is true for the wall-type selection.
                     ValvitraEle valvitra = new ValvitraEle
                     {
                         ListEleParts = new List<ValvitraElePart>(),
                         RevitID = element.Id.IntegerValue,
                         ValvitraModelRef = parValue ?? "",
-                        IsWall = getFloors,   //assigning panelsystem value passed from plugin to IsWall boolean to be used by revit API
-                        AreaFoot = ParamSum,
+                        IsWall = getWalls,   //assigning panelsystem value passed from plugin to IsWall boolean to be used by revit API
+                        AreaFoot = areaSum,
                         DbDoc = dbDoc,
                     };
                     //Assembly Parts Fetcher
                     IList<CompoundStructureLayer> layers = new List<CompoundStructureLayer>();
-                    if (getFloors)
+                    if (getWalls)
                     {
-                        if (element is WallType wallt)
+                        if (element is WallType wallType)
                         {
-                            layers = wallt.GetCompoundStructure().GetLayers();
+                            layers = wallType.GetCompoundStructure().GetLayers();
                         }
                     }
                     else
                     {
-                        if (element is FloorType floorQ)
+                        if (element is FloorType floorType)
                         {
-                            layers = floorQ.GetCompoundStructure().GetLayers();
+                            layers = floorType.GetCompoundStructure().GetLayers();
                         }
 
                     }
@@ -485,7 +473,7 @@ namespace VALVITRA.Revit2019
                             p.LayerMaterialName = doc.GetElement(layer.MaterialId)?.Name ?? "";
                             p.LayerNumber = i;
                             // Each layer gets the full area of its type, not a share of it.
-                            p.AreaFoot = ParamSum;
+                            p.AreaFoot = areaSum;
                             valvitra.ListEleParts.Add(p);
 
                             i += 1;

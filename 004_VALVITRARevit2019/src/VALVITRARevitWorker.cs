@@ -39,7 +39,6 @@ namespace VALVITRA.Revit2019
             }
             UIApplication uiapp = RevitUIApp;
             UIDocument uidoc = uiapp.ActiveUIDocument;
-            Autodesk.Revit.ApplicationServices.Application app = uiapp.Application;
             Document doc = uidoc.Document;
 
             // revitData is dynamic, so the Dictionary member is looked up at run time.
@@ -70,7 +69,7 @@ namespace VALVITRA.Revit2019
 
                 if (revitElement.RevitElementType == Program.RevitData.RevitElementType.Floor)
                 {
-                    Autodesk.Revit.DB.FloorType newFloorType = Command.CreateRevitFloorType(uiapp, uidoc, doc, revitElement, dicOfMaterials);
+                    FloorType newFloorType = Command.CreateRevitFloorType(uiapp, uidoc, doc, revitElement, dicOfMaterials);
                     if (newFloorType != null)
                         Command.DrawFloorInProject(uiapp, uidoc, doc, newFloorType);
                 }
@@ -154,10 +153,10 @@ namespace VALVITRA.Revit2019
             DocumentCollection docCollAll = new DocumentCollection();
             docCollAll.AddRange(docCollWall);
             docCollAll.AddRange(docCollCeiling);
-            var nameRevit = "Revit_FamilyTypeName";
-            var nameRevit2 = "Family Type Name";
-            var listOfMaterialsInUseWall = Command.GetAllItemsInUseToStringList(doc, nameRevit2, nameRevit, docCollAll, true); //go grab them types
-            var listOfMaterialsInUseFloor = Command.GetAllItemsInUseToStringList(doc, nameRevit2, nameRevit, docCollAll, false); //go grab them types
+            var nameDb = "Revit_FamilyTypeName";
+            var nameRevit = "Family Type Name";
+            var listOfMaterialsInUseWall = Command.GetAllItemsInUseToStringList(doc, nameRevit, nameDb, docCollAll, true); //go grab them types
+            var listOfMaterialsInUseFloor = Command.GetAllItemsInUseToStringList(doc, nameRevit, nameDb, docCollAll, false); //go grab them types
             listOfMaterialsInUseWall.AddRange(listOfMaterialsInUseFloor); //put them together and return
             return listOfMaterialsInUseWall;
         }
@@ -176,7 +175,6 @@ namespace VALVITRA.Revit2019
             }
             UIApplication uiapp = RevitUIApp;
             UIDocument uidoc = uiapp.ActiveUIDocument;
-            Autodesk.Revit.ApplicationServices.Application app = uiapp.Application;
 
             // Only wall instances are searched.
             FilteredElementCollector collector = new FilteredElementCollector(uidoc.Document).OfClass(typeof(Wall));
@@ -184,16 +182,13 @@ namespace VALVITRA.Revit2019
             // The value under "ElementToSelect" must be an ElementFromRevit; any other type makes
             // the cast throw.
             getDataFunc().Dictionary.TryGetValue("ElementToSelect", out obj);
-            ElementFromRevit elementToSelect = new ElementFromRevit();
-
-            elementToSelect = (ElementFromRevit)obj;
+            ElementFromRevit elementToSelect = (ElementFromRevit)obj;
             // Every wall whose Name equals WallName exactly is selected, not only the first match.
-            IEnumerable<Element> eleIds = collector.Where(x => x.Name == elementToSelect.WallName);
+            IEnumerable<Element> matchingWalls = collector.Where(x => x.Name == elementToSelect.WallName);
             // When nothing matches, an empty list is passed and the selection ends up empty.
-            if (eleIds != null)
+            if (matchingWalls != null)
             {
-                var listIds = new List<ElementId>();
-                listIds = eleIds.Select(x => x.Id).ToList();
+                var listIds = matchingWalls.Select(x => x.Id).ToList();
                 uidoc.Selection.SetElementIds(listIds);
 
             }
@@ -205,10 +200,6 @@ namespace VALVITRA.Revit2019
         public override string DoGet(UIApplication uiApp, RevitAction action)
         {
             base.DoGet(uiApp, action);
-            UIApplication uiapp = RevitUIApp;
-            UIDocument uidoc = uiapp.ActiveUIDocument;
-            Autodesk.Revit.ApplicationServices.Application app = uiapp.Application;
-            Document doc = uidoc?.Document;
             return null;
         }
 

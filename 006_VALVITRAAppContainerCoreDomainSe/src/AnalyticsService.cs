@@ -19,7 +19,7 @@ namespace VALVITRA.AppContainer.Core.DomainServices
     {
         private readonly IAnalyticsRepository _appInsightsRepository;
         private readonly IAccountRepository _accountRepository;
-        private readonly ISettingsService _commonService;
+        private readonly ISettingsService _settingsService;
         private readonly ILoggingService _loggingService;
 
         private readonly int _sessionTimeoutMS = 30 * 60 * 1000; //30 minutes
@@ -33,11 +33,11 @@ namespace VALVITRA.AppContainer.Core.DomainServices
         private Guid _sessionGuid;
         private Guid _projectId;
         private const string USER_NOT_INITIALIZED = "Not initialized yet.";
-        public AnalyticsService(IAnalyticsRepository appInsightsRepository, IAccountRepository accountRepository, ISettingsService commonService, ILoggingService loggingService)
+        public AnalyticsService(IAnalyticsRepository appInsightsRepository, IAccountRepository accountRepository, ISettingsService settingsService, ILoggingService loggingService)
         {
             _appInsightsRepository = appInsightsRepository;
             _accountRepository = accountRepository;
-            _commonService = commonService;
+            _settingsService = settingsService;
             _loggingService = loggingService;
 
             _sessionTimer = new Timer
@@ -264,12 +264,12 @@ namespace VALVITRA.AppContainer.Core.DomainServices
         /// <returns></returns>
         private IDictionary<string, string> GetAndMergeUserProperties(IDictionary<string, string> additionalPropertiesToMerge = null)
         {
-            IDictionary<string, string> userProperties = _commonService.CombineDictionaries(
+            IDictionary<string, string> userProperties = _settingsService.CombineDictionaries(
                 _accountRepository.GetSalesRepAndUserProperties(), additionalPropertiesToMerge);
 
             //Add Project ID associated with the App Insights
             userProperties.Add("Project ID", GetProjectIdOrDefault());
-            userProperties["AppVersion"] = _commonService.ApplicationVersionNumber;
+            userProperties["AppVersion"] = _settingsService.ApplicationVersionNumber;
             return userProperties;
         }
 
@@ -280,8 +280,7 @@ namespace VALVITRA.AppContainer.Core.DomainServices
             {
                 // A user object whose Id is Guid.Empty is reported the same way as having no user
                 // at all.
-                string userIdString = returnedUser.Id == Guid.Empty ? USER_NOT_INITIALIZED : returnedUser.Id.ToString();
-                return userIdString;
+                return returnedUser.Id == Guid.Empty ? USER_NOT_INITIALIZED : returnedUser.Id.ToString();
             }
             return USER_NOT_INITIALIZED;
         }
@@ -339,8 +338,7 @@ namespace VALVITRA.AppContainer.Core.DomainServices
             // number. For example, a start 2.5 s earlier gives "2.5".
             if (_pageLoadRecords.TryRemove(loadedPage, out DateTime itemTime))
             {
-                var timeElapsed = TimeSpan.Zero;
-                timeElapsed = DateTime.Now - itemTime;
+                var timeElapsed = DateTime.Now - itemTime;
                 loadTime = timeElapsed.TotalSeconds.ToString();
             }
             var vmLoadTimePair = new Dictionary<string, string>()
@@ -392,8 +390,7 @@ namespace VALVITRA.AppContainer.Core.DomainServices
             var taskTime = "Unknown";
             if (_pageLoadRecords.TryRemove(taskName, out DateTime itemTime))
             {
-                var timeElapsed = TimeSpan.Zero;
-                timeElapsed = DateTime.Now - itemTime;
+                var timeElapsed = DateTime.Now - itemTime;
                 // Tasks are reported in milliseconds, while StopViewingPage reports seconds. For
                 // example, 2.5 s gives "2500" here.
                 taskTime = timeElapsed.TotalMilliseconds.ToString();

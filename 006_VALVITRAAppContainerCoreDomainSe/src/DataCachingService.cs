@@ -31,13 +31,13 @@ namespace VALVITRA.AppContainer.Core.DomainServices
         private const int MAX_RETRIES = 4;
 
         private const string BASE_FOLDER_NAME = "data-caching";
-        private Func<string, string> _customActionOnStoageUrl;
+        private Func<string, string> _customActionOnStorageUrl;
 
         public event Action<LogInfo> OnActionHappened;
         private string _systemFolderPath => System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\VALVITRA";
-        private string _baseDataCahingPath => _systemFolderPath + $"\\{BASE_FOLDER_NAME}";
-        private string _baseProjectDataCahingPath => BASE_FOLDER_NAME + "\\" + _settingsRepository?.AppIdentifier;
-        private string BaseAssetsPath => _systemFolderPath + $@"\{_baseProjectDataCahingPath}";
+        private string _baseDataCachingPath => _systemFolderPath + $"\\{BASE_FOLDER_NAME}";
+        private string _baseProjectDataCachingPath => BASE_FOLDER_NAME + "\\" + _settingsRepository?.AppIdentifier;
+        private string BaseAssetsPath => _systemFolderPath + $@"\{_baseProjectDataCachingPath}";
         private string BufferPath => BaseAssetsPath + $"\\buffer";
 
         public DataCachingService(IAnalyticsService analyticsService, ILoggingRepository logger, IRegistrationRepository registrationRepository, IDataCachingRepository dataCachingRepository, ISettingsRepository settingsRepository)
@@ -59,7 +59,7 @@ namespace VALVITRA.AppContainer.Core.DomainServices
             bool result = false;
             var currentMethod = nameof(CheckForUpdatesAsync);
             _forceToUpdateAll = forceToUpdateAll;
-            _customActionOnStoageUrl = customActionOnStoageUrl;
+            _customActionOnStorageUrl = customActionOnStoageUrl;
             try
             {
                 await Log($"{currentMethod}: starting process...");
@@ -112,12 +112,12 @@ namespace VALVITRA.AppContainer.Core.DomainServices
                         {
                             try
                             {
-                                CheckAndCreateDiretory(_baseDataCahingPath);
-                                SetDirectoryAccess(_baseDataCahingPath);
+                                CheckAndCreateDirectory(_baseDataCachingPath);
+                                SetDirectoryAccess(_baseDataCachingPath);
                             }
                             catch (Exception ex)
                             {
-                                await Log($"Can not create or set permissions to folder{_baseDataCahingPath}, Error: {ex}");
+                                await Log($"Can not create or set permissions to folder{_baseDataCachingPath}, Error: {ex}");
                             }
                         }
 
@@ -185,7 +185,7 @@ namespace VALVITRA.AppContainer.Core.DomainServices
                         try
                         {
                             await _registrationRepository.DownloadFileToDisk(
-                                _customActionOnStoageUrl != null ? _customActionOnStoageUrl(itemToUpdate.StorageURL) : itemToUpdate.StorageURL,
+                                _customActionOnStorageUrl != null ? _customActionOnStorageUrl(itemToUpdate.StorageURL) : itemToUpdate.StorageURL,
                                 fileBufferDestination, progress, cancelToken);
 
                             await Log($"{currentMethod}: file {itemToUpdate.AssetName} downloaded and stored successfully to location {fileBufferDestination}");
@@ -239,7 +239,7 @@ namespace VALVITRA.AppContainer.Core.DomainServices
                     if (destination != null)
                     {
                         var directoryPath = Alphaleonis.Win32.Filesystem.Path.GetDirectoryName(backupPath);
-                        CheckAndCreateDiretory(directoryPath);
+                        CheckAndCreateDirectory(directoryPath);
                         Alphaleonis.Win32.Filesystem.File.Copy(destinationPath, backupPath, overwrite: true);
                         Alphaleonis.Win32.Filesystem.File.Copy(bufferFilePath, destinationPath, overwrite: true);
                     }
@@ -251,7 +251,7 @@ namespace VALVITRA.AppContainer.Core.DomainServices
                         }
 
                         var directoryPath = Alphaleonis.Win32.Filesystem.Path.GetDirectoryName(destinationPath);
-                        CheckAndCreateDiretory(directoryPath);
+                        CheckAndCreateDirectory(directoryPath);
 
                         byte[] fileBuffer = Alphaleonis.Win32.Filesystem.File.ReadAllBytes(bufferFilePath);
                         Alphaleonis.Win32.Filesystem.File.WriteAllBytes(destinationPath, fileBuffer);
@@ -468,8 +468,7 @@ namespace VALVITRA.AppContainer.Core.DomainServices
                 {
                     return null;
                 }
-                var result = Alphaleonis.Win32.Filesystem.File.Exists(filePath) ? filePath : null;
-                return result;
+                return Alphaleonis.Win32.Filesystem.File.Exists(filePath) ? filePath : null;
             }
             catch (Exception exe)
             {
@@ -596,7 +595,7 @@ namespace VALVITRA.AppContainer.Core.DomainServices
             return result;
         }
 
-        private void CheckAndCreateDiretory(string path)
+        private void CheckAndCreateDirectory(string path)
         {
             if (!Alphaleonis.Win32.Filesystem.Directory.Exists(path))
                 Alphaleonis.Win32.Filesystem.Directory.CreateDirectory(path);
@@ -698,9 +697,9 @@ namespace VALVITRA.AppContainer.Core.DomainServices
             };
         }
 
-        private void SendToAnalystics(string message)
+        private void SendToAnalytics(string message)
         {
-            var currentMethod = nameof(SendToAnalystics);
+            var currentMethod = nameof(SendToAnalytics);
 
             try
             {

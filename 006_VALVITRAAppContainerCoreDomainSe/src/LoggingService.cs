@@ -40,13 +40,9 @@ namespace VALVITRA.AppContainer.Core.DomainServices
 			_loggingRepository.LogError(exception);
 		}
 		
-		/// <summary>
-		/// This overload takes a message string despite its parameter name and calls the
-		/// repository's string overload.
-		/// </summary>
-		public void LogError(string exception)
+		public void LogError(string message)
 		{
-			_loggingRepository.LogError(exception);
+			_loggingRepository.LogError(message);
 		}
 
 		/// <summary>

@@ -20,9 +20,7 @@ namespace VALVITRA.AppContainer.Core.DomainServices
 
 		public Core.SharedDomainModels.Entities.User GetUser()
 		{
-			var user = _usersRepository.GetUser();
-
-			return user;
+			return _usersRepository.GetUser();
 		}
 
 		public void ResetUser()

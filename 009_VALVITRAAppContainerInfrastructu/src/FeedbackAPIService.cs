@@ -29,22 +29,22 @@ namespace VALVITRA.AppContainer.Infrastructure.ExternalServices.FeedbackAPI
 
         internal static async Task<object> SubmitFeedback(FeedbackInfo request)
         {
-            return EnsureAndUnwrapSuccessfullRequest(await GetClient().PostJsonAsync<object>("/api/feedback", request));
+            return EnsureAndUnwrapSuccessfulRequest(await GetClient().PostJsonAsync<object>("/api/feedback", request));
         }
 
         internal static async Task<List<FeedbackType>> GetFeedbackTypes()
         {
-            return EnsureAndUnwrapSuccessfullRequest(await GetClient().GetJsonAsync<List<FeedbackType>>("/api/feedbacktypes"));
+            return EnsureAndUnwrapSuccessfulRequest(await GetClient().GetJsonAsync<List<FeedbackType>>("/api/feedbacktypes"));
         }
 
         internal static async Task<List<FollowUpType>> GetFollowUpTypes()
         {
-            return EnsureAndUnwrapSuccessfullRequest(await GetClient().GetJsonAsync<List<FollowUpType>>("/api/followuptypes"));
+            return EnsureAndUnwrapSuccessfulRequest(await GetClient().GetJsonAsync<List<FollowUpType>>("/api/followuptypes"));
         }
 
         internal static async Task<List<Product>> GetProducts()
         {
-            return EnsureAndUnwrapSuccessfullRequest(await GetClient().GetJsonAsync<List<Product>>("/api/products"));
+            return EnsureAndUnwrapSuccessfulRequest(await GetClient().GetJsonAsync<List<Product>>("/api/products"));
         }
         internal static async Task<FeedbackAttachment> UploadAttachment(string filePath, IProgress<double> progress, CancellationToken cancelToken)
         {
@@ -64,9 +64,7 @@ namespace VALVITRA.AppContainer.Infrastructure.ExternalServices.FeedbackAPI
                 formContent.Add(progressableFileStream, fileName, fileName);
                 var req = HttpUtils.CreateRequest(HttpMethod.Post, "/api/feedbackattachments", formContent);
                 var response = await GetClient().SendAsync(req, cancelToken);
-                string s = await response.Content.ReadAsStringAsync();
-                
-                return EnsureAndUnwrapSuccessfullRequest(await HttpUtils.DeserializeResponseBodyOrThrow<FeedbackAttachment>(response));
+                return EnsureAndUnwrapSuccessfulRequest(await HttpUtils.DeserializeResponseBodyOrThrow<FeedbackAttachment>(response));
             }
         }
 
@@ -78,14 +76,14 @@ namespace VALVITRA.AppContainer.Infrastructure.ExternalServices.FeedbackAPI
         internal static async Task DeleteAttachment(int attachmentId)
         {
             var req = HttpUtils.CreateRequest(HttpMethod.Delete, $"/api/feedbackattachments/{attachmentId}");
-            EnsureAndUnwrapSuccessfullRequest(await HttpUtils.DeserializeResponseBodyOrThrow<object>(await GetClient().SendAsync(req)));
+            EnsureAndUnwrapSuccessfulRequest(await HttpUtils.DeserializeResponseBodyOrThrow<object>(await GetClient().SendAsync(req)));
         }
 
         /// <summary>
         /// Throws when the body is missing or Success is false, using the service's Error text when
         /// present; otherwise returns Data, which may itself be null.
         /// </summary>
-        internal static T EnsureAndUnwrapSuccessfullRequest<T>(ApiResponse<T> response)
+        internal static T EnsureAndUnwrapSuccessfulRequest<T>(ApiResponse<T> response)
         {
             if (response == null || !response.Success)
             {
@@ -120,7 +118,7 @@ namespace VALVITRA.AppContainer.Infrastructure.ExternalServices.FeedbackAPI
 
         internal static async Task<List<string>> GetAcceptableFileExtensions()
         {
-            return EnsureAndUnwrapSuccessfullRequest(await GetClient().GetJsonAsync<List<string>>("/api/acceptablefileextensions"));
+            return EnsureAndUnwrapSuccessfulRequest(await GetClient().GetJsonAsync<List<string>>("/api/acceptablefileextensions"));
         }
 
     }

@@ -87,9 +87,9 @@ namespace VALVITRA.AppContainer.Infrastructure.ExternalServices.Logging.nLog
             _Logger.Error(exception, message ?? string.Empty);
         }
 
-        public void LogError(string exception)
+        public void LogError(string message)
         {
-            _Logger.Error(exception);
+            _Logger.Error(message);
         }
 
         public void LogWarning(string warning)

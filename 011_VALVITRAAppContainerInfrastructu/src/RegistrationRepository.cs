@@ -246,9 +246,8 @@ namespace VALVITRA.AppContainer.Infrastructure.ExternalServices.RegistrationAPI
             if (response == null)
                 throw new Exception("response is null");
 
-            // The null-conditional is redundant after the null check above; a whitespace-only
-            // Error counts as no error.
-            if (!string.IsNullOrWhiteSpace(response?.Error))
+            // A whitespace-only Error counts as no error.
+            if (!string.IsNullOrWhiteSpace(response.Error))
             {
                 throw new Exception(response.Error);
             }

@@ -25,7 +25,6 @@ namespace VALVITRA.Revit2019.Updaters
         public void Execute(UpdaterData data)
         {
             Document doc = data.GetDocument();
-            var app = doc.Application;
 
             // The action runs once per changed material, so a change set touching three materials
             // calls it three times. Deleted ids no longer resolve to an element, so they do not

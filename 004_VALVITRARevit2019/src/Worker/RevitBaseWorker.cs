@@ -54,11 +54,9 @@ namespace VALVITRA.Revit2019.Worker
 
             foreach (var file in Directory.GetFiles(variables.TempFolderPath))
             {
-                var theFile = file;
-
                 // Each file is retried on its own; a file that still fails after every retry
                 // throws, and the files after it are not deleted.
-                Execute(NumRetries, WaitTime, () => File.Delete(theFile));
+                Execute(NumRetries, WaitTime, () => File.Delete(file));
             }
         }
         /// <summary>

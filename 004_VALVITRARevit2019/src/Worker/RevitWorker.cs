@@ -38,9 +38,7 @@ namespace VALVITRA.Revit2019.Worker
 
             foreach (var file in Directory.GetFiles(TempFolderPath))
             {
-                var theFile = file;
-
-                RevitWorkManager.Execute(NumRetries, WaitTime, () => File.Delete(theFile));
+                RevitWorkManager.Execute(NumRetries, WaitTime, () => File.Delete(file));
             }
         }
     }

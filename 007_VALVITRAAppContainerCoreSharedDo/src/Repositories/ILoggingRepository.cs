@@ -11,7 +11,7 @@ namespace VALVITRA.AppContainer.Core.SharedDomainModels.Repositories
 
         void LogError(Exception exception);
 
-        void LogError(string exception);
+        void LogError(string message);
 
         void LogInformation(string information);
 

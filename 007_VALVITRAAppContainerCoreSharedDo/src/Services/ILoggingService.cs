@@ -18,8 +18,8 @@ namespace VALVITRA.AppContainer.Core.SharedDomainModels.Services
         /// <summary>
         /// Logs error as string. Useful for logging other language's errors.
         /// </summary>
-        /// <param name="exception">The string content value of the error.</param>
-        void LogError(string exception);
+        /// <param name="message">The string content value of the error.</param>
+        void LogError(string message);
 
 
         /// <summary>

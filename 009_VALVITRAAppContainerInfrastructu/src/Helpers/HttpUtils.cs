@@ -25,7 +25,7 @@ namespace VALVITRA.AppContainer.Infrastructure.ExternalServices.FeedbackAPI.Help
             string responseContent = await response.Content.ReadAsStringAsync();
 
             // ReadAsStringAsync yields an empty string rather than null for an empty body, and an
-            // empty body deserializes to null, which EnsureAndUnwrapSuccessfullRequest then
+            // empty body deserializes to null, which EnsureAndUnwrapSuccessfulRequest then
             // reports as a failure.
             if (responseContent != null)
             {

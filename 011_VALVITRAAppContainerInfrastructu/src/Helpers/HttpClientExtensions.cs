@@ -41,7 +41,6 @@ namespace VALVITRA.AppContainer.Infrastructure.ExternalServices.RegistrationAPI.
                 using (var contentStream = await response.Content.ReadAsStreamAsync())
                 {
                     var totalBytesRead = 0L;
-                    var readCount = 0L;
                     var buffer = new byte[8192];
                     var isMoreToRead = true;
                     var wasCancelledIncomplete = false;
@@ -71,7 +70,6 @@ namespace VALVITRA.AppContainer.Infrastructure.ExternalServices.RegistrationAPI.
                             await fileStream.WriteAsync(buffer, 0, bytesRead);
 
                             totalBytesRead += bytesRead;
-                            readCount += 1;
 
                             TriggerProgressChanged(onProgress, totalBytes, totalBytesRead);
                         } while (isMoreToRead);

@@ -11,7 +11,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Events;
 using Microsoft.Win32;
-using Std = SelveNia.Adapter.R2022.Communication;
 using VALVITRA.GlobalsForRevit;
 
 namespace SelveNia.Adapter.R2022
@@ -114,7 +113,7 @@ namespace SelveNia.Adapter.R2022
         
         private ServiceHost CreateServiceHost()
         {
-            var host = new ServiceHost(typeof(Std.VALVITRARevitConnector), new Uri("net.pipe://localhost/" + RevitProcessId));
+            var host = new ServiceHost(typeof(Communication.VALVITRARevitConnector), new Uri("net.pipe://localhost/" + RevitProcessId));
             host.AddServiceEndpoint(typeof(Services.Communications.IRevitConnector), new NetNamedPipeBinding(), _serviceEndpoint);
 
             host.Faulted += delegate { };
@@ -141,7 +140,7 @@ namespace SelveNia.Adapter.R2022
         
         private void CreateRibbonPanels(UIControlledApplication app)
         {
-            RibbonPanel ribbonPanel1 = null;
+            RibbonPanel ribbonPanel = null;
 
             // Any exception from creating the tab is ignored, not only the case of a duplicate
             // tab.
@@ -156,16 +155,16 @@ namespace SelveNia.Adapter.R2022
 
             if (!IsPanelTitleUsed(_ribbonPanelName, _ribbonTabName, app))
             {
-                ribbonPanel1 = app.CreateRibbonPanel(_ribbonTabName, _ribbonPanelName);
+                ribbonPanel = app.CreateRibbonPanel(_ribbonTabName, _ribbonPanelName);
             }
             else
             {
-                ribbonPanel1 = app.GetRibbonPanels(_ribbonTabName).FirstOrDefault(panel => panel.Name.Equals(_ribbonPanelName, StringComparison.OrdinalIgnoreCase));
+                ribbonPanel = app.GetRibbonPanels(_ribbonTabName).FirstOrDefault(panel => panel.Name.Equals(_ribbonPanelName, StringComparison.OrdinalIgnoreCase));
             }
             
             // The button always runs LaunchCommand from this adapter assembly. Images and tooltip
             // images come from the derived app's assembly instead.
-            var pushButton = ribbonPanel1.AddItem(new PushButtonData(_buttonName, _buttonDescription, typeof(LaunchCommand).Assembly.Location, typeof(LaunchCommand).FullName)) as PushButton;
+            var pushButton = ribbonPanel.AddItem(new PushButtonData(_buttonName, _buttonDescription, typeof(LaunchCommand).Assembly.Location, typeof(LaunchCommand).FullName)) as PushButton;
 
             // If the item is not a PushButton, no image or tooltip is set.
             if (pushButton == null)
@@ -217,15 +216,15 @@ namespace SelveNia.Adapter.R2022
         /// <summary>
         /// Standardizing the quick message from the plugin.
         /// </summary>
-        /// <param name="mainInstuction">Sets the instruction prominently in the dialog.</param>
+        /// <param name="mainInstruction">Sets the instruction prominently in the dialog.</param>
         /// <param name="mainContent">Sets the main content text.</param>
         /// <param name="expandedContent">Sets expanded content text.</param>
-        public static TaskDialogResult ShowTaskMessage(string mainInstuction, string mainContent,
+        public static TaskDialogResult ShowTaskMessage(string mainInstruction, string mainContent,
             string expandedContent)
         {
             var newTask = new TaskDialog(AppName)
             {
-                MainInstruction = mainInstuction,
+                MainInstruction = mainInstruction,
                 MainContent = mainContent,
                 ExpandedContent = expandedContent,
                 CommonButtons = TaskDialogCommonButtons.Close
@@ -283,10 +282,9 @@ namespace SelveNia.Adapter.R2022
         public static Process Launch()
         {
             var exe = Path.Combine(AppPath, _appExe);
-            var revitProcessId = RevitProcessId;
             var startInfo = new ProcessStartInfo
             {
-                Arguments = $@"{RevitProcessIdArgumentPrefix}{revitProcessId}{RevitVersionArgument}",
+                Arguments = $@"{RevitProcessIdArgumentPrefix}{RevitProcessId}{RevitVersionArgument}",
                 FileName = exe,
                 WorkingDirectory = AppPath,
                 UseShellExecute = false

@@ -47,7 +47,7 @@ namespace SelveNia.Adapter.R2022
             }
             catch (Exception e)
             {
-                MessageBox.Show("Failed to launch:\n" + e.Message);;
+                MessageBox.Show("Failed to launch:\n" + e.Message);
             }
 
             return Result.Succeeded;

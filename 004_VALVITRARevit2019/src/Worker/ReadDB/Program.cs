@@ -51,7 +51,6 @@ namespace VALVITRA.Revit2019.Worker.ReadDB
             {
                 revitElementLayer = ConvertRawJSONToRevitEleLayer(revitLayers);
             }
-            int maxLayerCount = revitElementLayer.Count;
             revitElement.LayerList = revitElementLayer;
             revitElement.ParameterList = bsonDict;
             return revitElement;
@@ -82,11 +81,11 @@ namespace VALVITRA.Revit2019.Worker.ReadDB
                     // so it does not advance the running dimension.
                     if (revitLayer.Function == "Membrane Layer")
                     {
-                        Layer.Thickness = Convert.ToDouble("0.0");
+                        Layer.Thickness = 0.0;
                     }
                     // Any zero-thickness layer counts as a membrane, as does an " h-studs" layer,
                     // which keeps its parsed thickness and still adds to the running dimension.
-                    if (Layer.Thickness == Convert.ToDouble("0.0") || (revitLayer.WallLayerDescription != null && revitLayer.WallLayerDescription.ToLower().Contains(" h-studs")))
+                    if (Layer.Thickness == 0.0 || (revitLayer.WallLayerDescription != null && revitLayer.WallLayerDescription.ToLower().Contains(" h-studs")))
                     {
                         Layer.IsLayerMembraneLayer = true;
                         // This also rewrites Function on the caller's input object, and the
@@ -166,8 +165,8 @@ namespace VALVITRA.Revit2019.Worker.ReadDB
             RevitElement revitElement = new RevitElement();
 
             // Family Name: 
-            object RFTN; bsonDoc.TryGetValue("Revit_FamilyTypeName", out RFTN);
-            if (RFTN != null) { revitElement.RevitFamilyTypeName = RFTN.ToString(); }
+            object familyTypeName; bsonDoc.TryGetValue("Revit_FamilyTypeName", out familyTypeName);
+            if (familyTypeName != null) { revitElement.RevitFamilyTypeName = familyTypeName.ToString(); }
             revitElement.SystemName = bsonDoc["Model"].ToString();
             revitElement.RevitElementType = GetBsonEleType(bsonDoc["IsWall"].ToString());
             Dictionary<string, string> bsonDict = new Dictionary<string, string>();
@@ -188,7 +187,6 @@ namespace VALVITRA.Revit2019.Worker.ReadDB
             {
                 revitElementLayer = ConvertRawJSONToRevitEleLayer(revitLayers);
             }
-            int maxLayerCount = revitElementLayer.Count;
             revitElement.LayerList = revitElementLayer;
             revitElement.ParameterList = bsonDict;
             return revitElement;

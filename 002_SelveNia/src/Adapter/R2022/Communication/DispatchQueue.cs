@@ -53,7 +53,7 @@ namespace SelveNia.Adapter.R2022.Communication
 
         #endregion // Properties
 
-        #region Methodes
+        #region Methods
 
         public static void Enqueue(RevitQueuedAction action)
         {
@@ -101,8 +101,7 @@ namespace SelveNia.Adapter.R2022.Communication
             RevitAction action) where T : Worker.RevitWorker,
             new()
         {
-            var result = Worker.RevitWorkManager.Get(application, action, new T());
-            return result;
+            return Worker.RevitWorkManager.Get(application, action, new T());
         }
 
         public static List<ValvitraEle> ProcessMaterialsImmediately<T>(Autodesk.Revit.UI.UIApplication application,
@@ -110,8 +109,7 @@ namespace SelveNia.Adapter.R2022.Communication
             string cs) where T : Worker.RevitWorker,
             new()
         {
-            var result = Worker.RevitWorkManager.GetMaterials(application, action, new T(), cs);
-            return result;
+            return Worker.RevitWorkManager.GetMaterials(application, action, new T(), cs);
         }
 
         public static List<string> ProcessStringMaterialsImmediately<T>(Autodesk.Revit.UI.UIApplication application,
@@ -119,8 +117,7 @@ namespace SelveNia.Adapter.R2022.Communication
             string cs) where T : Worker.RevitWorker,
             new()
         {
-            var result = Worker.RevitWorkManager.GetStringMaterials(application, action, new T(), cs);
-            return result;
+            return Worker.RevitWorkManager.GetStringMaterials(application, action, new T(), cs);
         }
 
         public static void ProcessQueue<T>(Autodesk.Revit.UI.UIApplication application) where T : Worker.RevitWorker,
@@ -192,7 +189,7 @@ namespace SelveNia.Adapter.R2022.Communication
         {
             // GetProcessById throws if no process has this id. MainWindowHandle is zero when the
             // process has no main window.
-            var revitProcess = System.Diagnostics.Process.GetProcessById(Convert.ToInt32(AppBase.RevitProcessId));
+            var revitProcess = System.Diagnostics.Process.GetProcessById(AppBase.RevitProcessId);
             var hWnd = revitProcess.MainWindowHandle;
             SetForegroundWindow(hWnd);
         }
@@ -213,7 +210,7 @@ namespace SelveNia.Adapter.R2022.Communication
         {
             return (Worker.RevitWorkManager.HasData() &&
                     action.Action == RevitAction.Nothing &&
-                    Worker.RevitWorkManager.RevitAction == SelveNia.Services.Communications.RevitAction.Paint);
+                    Worker.RevitWorkManager.RevitAction == RevitAction.Paint);
         }
 
         /// <summary>

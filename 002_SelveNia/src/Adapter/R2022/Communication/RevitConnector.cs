@@ -53,9 +53,8 @@ namespace SelveNia.Adapter.R2022.Communication {
 
         public List<ValvitraEle> GetMaterialsCommand(RevitAction action) {
             
-            List<ValvitraEle> materials = new List<ValvitraEle>();
             // Hands back the shared list itself, not a copy.
-            materials = AppBase.matList;
+            var materials = AppBase.matList;
             // This clears DbDoc on the shared elements before they are returned.
             materials?.ForEach(x => { x.DbDoc = null; });
             // The shared field is emptied so the same list is handed out only once.
@@ -66,25 +65,24 @@ namespace SelveNia.Adapter.R2022.Communication {
 
         public void SelectElementsInRevit(RevitAction action, ElementFromRevit element) {
             DispatchQueue.Enqueue(new RevitQueuedAction(new DynamicDictionary(new Dictionary<string, object>() { { "ElementToSelect", element } }), action));
-            Callback.ReceiveResponse(action, $"Command queued successfully in Revit.");
+            Callback.ReceiveResponse(action, "Command queued successfully in Revit.");
         }
 
         public void NotifyRevitCommand(RevitAction action, string connectionString) {
-            Dictionary<string, string> AdditionalData = new Dictionary<string, string>();
-            AdditionalData.Add("connectionString",connectionString);
+            Dictionary<string, string> additionalData = new Dictionary<string, string>();
+            additionalData.Add("connectionString",connectionString);
 
             Dictionary<string, string> dicConnectionString = new Dictionary<string, string>();
             dicConnectionString.Add("connectionString", connectionString);
 
             // The connection string is stored under the same key in both Data and AdditionalData.
-            DispatchQueue.Enqueue(new RevitQueuedAction(new DynamicDictionary(dicConnectionString.ToDictionary(key => key.Key, value => (dynamic)value.Value)), action, AdditionalData));
+            DispatchQueue.Enqueue(new RevitQueuedAction(new DynamicDictionary(dicConnectionString.ToDictionary(key => key.Key, value => (dynamic)value.Value)), action, additionalData));
 
         }
 
         public List<string> GetStringMaterialsCommand(RevitAction action)
         {
-            List<string> strMaterials = new List<string>();
-            strMaterials = AppBase.stringMatList;
+            var strMaterials = AppBase.stringMatList;
             // As with GetMaterialsCommand, the list is handed out once and the shared field is
             // cleared.
             AppBase.stringMatList = null;
@@ -93,13 +91,13 @@ namespace SelveNia.Adapter.R2022.Communication {
 
         public void NotifyRevitStringMaterialsCommand(RevitAction action, string connectionString)
         {
-            Dictionary<string, string> AdditionalData = new Dictionary<string, string>();
-            AdditionalData.Add("connectionString", connectionString);
+            Dictionary<string, string> additionalData = new Dictionary<string, string>();
+            additionalData.Add("connectionString", connectionString);
 
             Dictionary<string, string> dicConnectionString = new Dictionary<string, string>();
             dicConnectionString.Add("connectionString", connectionString);
 
-            DispatchQueue.Enqueue(new RevitQueuedAction(new DynamicDictionary(dicConnectionString.ToDictionary(key => key.Key, value => (dynamic)value.Value)), action, AdditionalData));
+            DispatchQueue.Enqueue(new RevitQueuedAction(new DynamicDictionary(dicConnectionString.ToDictionary(key => key.Key, value => (dynamic)value.Value)), action, additionalData));
         }
     }
 }

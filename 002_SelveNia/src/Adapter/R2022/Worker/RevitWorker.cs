@@ -90,13 +90,11 @@ namespace SelveNia.Adapter.R2022.Worker
             
             foreach (var filePath in Directory.GetFiles(TempFolderPath))
             {
-                var theFile = filePath;
-                
                 // Each locked file gets up to 6 attempts with 1 s between them, after which the
                 // exception propagates and later files are not attempted. Subfolders are left in
                 // place.
                 RevitWorkManager.Execute(NumRetries, WaitTime, () => {
-                    File.Delete(theFile);
+                    File.Delete(filePath);
                 });
             }
         }

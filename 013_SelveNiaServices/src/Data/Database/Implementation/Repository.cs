@@ -85,12 +85,12 @@ namespace SelveNia.Services.Data.Database.Implementation
             // are returned.
             int skipCount = index * size;
             // A null filter means the whole set is paged.
-            IQueryable<TObject> _resetSet = filter != null ? DbSet.Where(filter).AsQueryable() : DbSet.AsQueryable();
+            IQueryable<TObject> resultSet = filter != null ? DbSet.Where(filter).AsQueryable() : DbSet.AsQueryable();
             // Counts every matching row before paging, so callers can work out the page count.
-            total = _resetSet.Count();
+            total = resultSet.Count();
             // Skip is only added when there is something to skip; the first page uses Take alone.
-            _resetSet = skipCount == 0 ? _resetSet.Take(size) : _resetSet.Skip(skipCount).Take(size);
-            return _resetSet.AsQueryable();
+            resultSet = skipCount == 0 ? resultSet.Take(size) : resultSet.Skip(skipCount).Take(size);
+            return resultSet.AsQueryable();
         }
 
         /// <see cref="IRepository.Contains"/>
