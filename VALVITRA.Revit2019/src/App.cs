@@ -33,7 +33,7 @@ namespace VALVITRA.Revit2019
 
         private const string ToolTipImageRelativePath = @"Resources\Media\Images\VALVITRA-Ribbon-Tooltip.png";
 
-        private const string AppName = "VALVITRA Revit Plugin";
+        private new const string AppName = "VALVITRA Revit Plugin";
         private const string AppManufacturer = "VALVITRA";
         private const string AppExe = @"VALVITRARevitAddinGUI.exe";
         private const string DevProjectName = "VALVITRARevitAddinGUI";

@@ -29,10 +29,10 @@ namespace VALVITRA.Revit2019.Updaters
             // The action runs once per changed material, so a change set touching three materials
             // calls it three times. Deleted ids no longer resolve to an element, so they do not
             // match.
-            foreach (ElementId Id in data.GetAddedElementIds().Union(data.GetDeletedElementIds()).Union(data.GetModifiedElementIds()))
+            foreach (ElementId id in data.GetAddedElementIds().Union(data.GetDeletedElementIds()).Union(data.GetModifiedElementIds()))
             {
-                var e = doc.GetElement(Id) as Material;
-                if (e != null)
+                var material = doc.GetElement(id) as Material;
+                if (material != null)
                 {
                     _action.Invoke();
                 }
